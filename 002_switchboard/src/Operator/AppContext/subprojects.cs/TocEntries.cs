@@ -1,0 +1,12 @@
+using System.Windows;
+using System.Collections.ObjectModel;
+
+namespace switchboard
+{
+	public class TocEntries : ObservableCollection<TocEntry>
+	{
+		public TocEntries()
+		{
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using pelvovo.pbx;
+using pelvovo.ldap;
+
+namespace switchboard
+{
+}

@@ -1,0 +1,5 @@
+namespace switchboard
+{
+  public delegate void SwNotify_NewConfig();
+
+}

@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Resources;
+
+using pelvovo.pbx;
+
+using SIPJSONMESSAGE = pelvovo.json;
+using pelvovo.util;
+
+namespace switchboard
+{
+  public enum SoftKeyState { Unknown, Idle, Active }
+  public enum SoftKeyType { Unknown, JoinGroup }
+}
