@@ -29,7 +29,7 @@ namespace pelvovo.ldap
             string displayAttrs, string detailAttrs, string dlCC, string dlAC, string dlCol, string dlNTP, string dlITP,
             string filter)
         {
-            return Ldap.XmlFromAttrs(server, user, password, baseDN, numberAttrs, nameAttrs, displayAttrs, detailAttrs, dlCC, dlAC, dlCol, dlNTP, dlITP, filter);
+            return Ldap.XmlFromAttrs(server, false, user, password, baseDN, numberAttrs, nameAttrs, displayAttrs, detailAttrs, dlCC, dlAC, dlCol, dlNTP, dlITP, filter, null);
         }
     }
 }

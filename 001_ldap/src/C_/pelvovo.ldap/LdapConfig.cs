@@ -287,6 +287,7 @@ namespace pelvovo.ldap
                                 }
                             }
                         }
+                        SetNumberAttrTypeList(); // the types of the names without their ":label"
                     }
                     else if (n.Name.Equals("displayattrs", StringComparison.CurrentCultureIgnoreCase) && string.Empty != n.Value)
                     {
@@ -894,7 +895,7 @@ namespace pelvovo.ldap
             }
             else
             {
-                numberAttrs = null;
+                numberAttrsType = null;
             }
         }
 
