@@ -14,6 +14,7 @@ using System.Collections;
 namespace pelvovo.pbx {
 
 	// delegates to allow communication to the upper layers
+#if OLDER_UPPER_DELEGATES // an older copy: the callers match the delegates in PbxWrapper1.3.3/pelvovoPbxService.cs
 	internal delegate void UpperException(string info, Exception exc);
 	internal delegate void UpperUpdateLocationProxy(string url, string location, bool isNewProxy, string error, bool removed, bool noSoap, bool isRoot);
     
@@ -25,6 +26,7 @@ namespace pelvovo.pbx {
 	internal delegate void UpperPBXHttpAdminCompleted(string url, string data, object context, string addr);
 	internal delegate bool UpperConfigSearchXmlList(string section, string subsection, string listName, string searchValue);
 	internal delegate void UpperUserDBUpdate(string cn);
+#endif
 	
 	/// <summary>
 	/// Summary description for LowerInterface.
@@ -186,6 +188,10 @@ namespace pelvovo.pbx {
 			pbxReq.UserClearCompleted +=new com.pelvovo.www.UserClearCompletedEventHandler(llUserClearCompleted);
 			pbxReq.UserCallCompleted +=new com.pelvovo.www.UserCallCompletedEventHandler(llUserCallCompleted);
 			pbxReq.UserRedirectCompleted +=new com.pelvovo.www.UserRedirectCompletedEventHandler(llUserRedirectCompleted);
+			pbxReq.UserRerouteCompleted +=new com.pelvovo.www.UserRerouteCompletedEventHandler(llUserRerouteCompleted);
+			pbxReq.UserRetrieveCompleted +=new com.pelvovo.www.UserRetrieveCompletedEventHandler(llUserRetrieveCompleted);
+			pbxReq.UserHoldCompleted +=new com.pelvovo.www.UserHoldCompletedEventHandler(llUserHoldCompleted);
+			pbxReq.UserRcCompleted +=new com.pelvovo.www.UserRcCompletedEventHandler(llUserRcCompleted);
 			pbxReq.UserTransferCompleted +=new com.pelvovo.www.UserTransferCompletedEventHandler(llUserTransferCompleted);
 			pbxReq.UserLocalNumCompleted +=new com.pelvovo.www.UserLocalNumCompletedEventHandler(llUserLocalNumCompleted);
 			pbxReq.LicenseCompleted +=new com.pelvovo.www.LicenseCompletedEventHandler(llLicenseCompleted);
@@ -401,7 +407,7 @@ namespace pelvovo.pbx {
                                         if (upperNotify != null && !RootProxyStandbyMonitor.IsActive())
                                         {
 									upperNotify(isOperatorRegistered?
-                                                IPbxNotify.PoweruserRegistered : IPbxNotify.PoweruserDeregistered, null, null);
+                                                IPbxNotify.Root_OperatorRegistered : IPbxNotify.Root_OperatorUnregistered, null, null);
 										}
 									}
 								}
@@ -650,7 +656,7 @@ namespace pelvovo.pbx {
 		}
 		
 		private void llUserRerouteCompleted(object sender, UserRerouteCompletedEventArgs e) {
-			dispatcherUpper.Post(UserRedirectCompleted, e);		
+			dispatcherUpper.Post(UserRerouteCompleted, e);		
 		}
 		
 		private void UserRerouteCompleted (object e) {
@@ -990,7 +996,7 @@ namespace pelvovo.pbx {
 			pbxReq.UserRetrieveAsync (call, userState);
 		}
 		
-		private void llUserRetrieveCompleted(object sender, UserParkCompletedEventArgs e) {
+		private void llUserRetrieveCompleted(object sender, AsyncCompletedEventArgs e) {
 			dispatcherUpper.Post(UserRetrieveCompleted, e);		
 		}
 		
@@ -1068,7 +1074,7 @@ namespace pelvovo.pbx {
 			pbxReq.UserRcAsync (call, rc, userState);
 		}
 		
-		private void llUserRcCompleted(object sender, UserCallCompletedEventArgs e) {
+		private void llUserRcCompleted(object sender, AsyncCompletedEventArgs e) {
 			dispatcherUpper.Post (UserRcCompleted, e);		
 		}
 		

@@ -244,7 +244,7 @@ namespace pelvovo.pbx
       if (updatePresence)
       {
         presence = new UserPresence(u.presence.activitySpecified,
-                                    u.presence.activitySpecified ? (IPresenceActivity) User.FromPresenceActivity(u.presence.activity) : IPresenceActivity.InvalidStatus,
+                                    u.presence.activitySpecified ? (IPresenceActivity) User.FromPresenceActivity(u.presence.activity) : IPresenceActivity.unknown,
                                     u.presence.status.ToString(),
                                     (u.presence.note != null) ? u.presence.note.ToString() : null);
       }

@@ -387,13 +387,15 @@ namespace pelvovo.pbx
                 {
                     foreach (string attr in swConfig.ldapConfig.numberAttrs)
                     {
+                        string label = swConfig.ldapConfig.FriendlyNameForNumberAttr(attr);
+                        string formated = (null != label) ? attr + ":" + label : attr;
                         if (null == numberAttrs)
                         {
-                            numberAttrs = attr;
+                            numberAttrs = formated;
                         }
                         else
                         {
-                            numberAttrs += "," + attr;
+                            numberAttrs += "," + formated;
                         }
                     }
                 }
@@ -489,12 +491,12 @@ namespace pelvovo.pbx
                 if (null != xmlWqs)
                 {
                     XmlDocument xmlConf = new XmlDocument();
-                    xmlConf.LoadXml(xmlWqs);
-                    wqConfigArr = new WqConfig[xmlConf.ChildNodes.Count];
+                    xmlConf.LoadXml("<wqs>" + xmlWqs + "</wqs>");
+                    wqConfigArr = new WqConfig[xmlConf.DocumentElement.ChildNodes.Count];
 
                     // read and process all WQs
                     int wqCnt = 0;
-                    foreach (XmlNode wqNode in xmlConf.ChildNodes)
+                    foreach (XmlNode wqNode in xmlConf.DocumentElement.ChildNodes)
                     {
                         // cfg
                         XmlNodeList listUser = wqNode.SelectNodes("./user");
@@ -794,7 +796,7 @@ namespace pelvovo.pbx
                 // mal ein bisschen checken, nu!
                 if (null == _url || _url.GetType() != typeof(string) ||
                     null == _account || _account.GetType() != typeof(string) ||
-                    null == _pwd || _account.GetType() != typeof(string) ||
+                    null == _pwd || _pwd.GetType() != typeof(string) ||
                     null == _user || _user.GetType() != typeof(string))
                 {
                     throw new System.Exception("Config not Ok. Please, reconfigure.");
@@ -994,7 +996,7 @@ namespace pelvovo.pbx
 
                 if (0 == call_handle) return;
 
-                lower.UserRedirectAsync(call_handle, cn, e164, h323, new UpperContext(null));
+                lower.UserRerouteAsync(call_handle, cn, e164, h323, new UpperContext(null));
             }
             catch (System.Exception ex)
             {
@@ -1856,7 +1858,7 @@ namespace pelvovo.pbx
                 {
                     ldap.RewindResponse(ctx);
                     int index;
-                    if (!ldap.IsReverseLookupMatching(swConfig.ldapConfig, luCtx.lookupNumber, ctx, out index))
+                    if (!ldap.IsReverseLookupMatching(swConfig.ldapConfig, appLuCtx.lookupNumber, ctx, out index))
                     {
                         // We got some 'wildcard' result
                         return;

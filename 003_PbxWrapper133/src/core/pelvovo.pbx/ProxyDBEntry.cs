@@ -17,10 +17,10 @@ namespace pelvovo.pbx
 	internal class ProxyDBEntry
 	{
         internal Lower lower;
-		private pbx pbxReq;			            // event & request
-		private pbx pbxPoll;			        // poll
-        private pbx pbxEcho;			        // echo
-        private pbx pbxQueryDB;                 // db query
+		private com.pelvovo.www.pbx pbxReq;			            // event & request
+		private com.pelvovo.www.pbx pbxPoll;			        // poll
+        private com.pelvovo.www.pbx pbxEcho;			        // echo
+        private com.pelvovo.www.pbx pbxQueryDB;                 // db query
 
         private DispatcherSynchronizationContext dispatcherUpper;
 
@@ -80,10 +80,10 @@ namespace pelvovo.pbx
 		{
             this.isMaster = isMaster;
             this.isRoot = isRoot;
-			pbxReq = new pbx();			// event & request
-			pbxPoll = new pbx();		// poll
-			pbxEcho = new pbx();		// echo
-            pbxQueryDB = new pbx();		// db query
+			pbxReq = new com.pelvovo.www.pbx();			// event & request
+			pbxPoll = new com.pelvovo.www.pbx();		// poll
+			pbxEcho = new com.pelvovo.www.pbx();		// echo
+            pbxQueryDB = new com.pelvovo.www.pbx();		// db query
 
 			if (pbxReq == null || pbxPoll == null || pbxEcho == null || pbxQueryDB == null)
 			{
@@ -248,7 +248,7 @@ namespace pelvovo.pbx
         private void RemoveFromProxyList()
         {
             lower.locationDB.RemoveProxy(this);
-            lower.Notify(IPbxNotify.Info, string.Format("Lost PBX contact: PBX='{0}' IP={1} Session-ID='{2}' Version='{3}'", this.location, this.ip, (this.session_handle > 0) ? "OK" : "Not OK", this.version), null);
+            lower.Notify(IPbxNotify.TextInfo, string.Format("Lost PBX contact: PBX='{0}' IP={1} Session-ID='{2}' Version='{3}'", this.location, this.ip, (this.session_handle > 0) ? "OK" : "Not OK", this.version), null);
             Clear();
         }
 
@@ -728,7 +728,7 @@ namespace pelvovo.pbx
         /// </summary>
         /// <returns>The request proxy.</returns>
         // ------------------------------------------------------------------
-        internal pbx GetReqProxy()
+        internal com.pelvovo.www.pbx GetReqProxy()
         {
             return pbxReq;
         }
