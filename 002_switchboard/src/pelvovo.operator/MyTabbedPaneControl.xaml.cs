@@ -102,10 +102,10 @@ namespace switchboard
          Thumb thumb = sender as Thumb;
          FrameworkElement parent = Parent as FrameworkElement;
          if (parent != null) {
-            if (thumbMode == MyThumbMode.DRAG || thumbMode == MyThumbMode.DRAG_Y_ONLY ) {
+            if (thumbMode == MyThumbMode.DRAG_XY || thumbMode == MyThumbMode.DRAG_Y_ONLY ) {
                parent.Height = Math.Max(parent.ActualHeight + e.VerticalChange, thumb.DesiredSize.Height);
             }
-            if (thumbMode == MyThumbMode.DRAG || thumbMode == MyThumbMode.DRAG_X_ONLY) {
+            if (thumbMode == MyThumbMode.DRAG_XY || thumbMode == MyThumbMode.DRAG_X_ONLY) {
                parent.Width = Math.Max(parent.ActualWidth + e.HorizontalChange, thumb.DesiredSize.Width);
             }
          }

@@ -1,0 +1,337 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Input;
+using System.Xml;
+using pelvovo.pbx;
+using pelvovo.util;
+
+namespace switchboard
+{
+    /// <summary>
+    /// The main window: starts and keeps the PBX session (PbxWrapperCreator), shows its state in the
+    /// session meter and the status line (AlarmControl), and keeps the GUI states of the screens.
+    /// </summary>
+    public partial class Window1 : Window, ISwitchboardApp, IPbxGui
+    {
+        private const string guiStatesFile = "swguistates.xml";
+
+        private MainWindowViewModel viewModel;
+        private SessionReconnect sessionReconnect;
+        private Shortcuts shortcuts;
+        private IPbxWrapper _pbx;
+        private ISwAppUser _mainUser;
+        private bool isPolling;
+        private bool sessionWasConnected;
+        private WindowStyle windowStyleBeforeFullScreen;
+        private WindowState windowStateBeforeFullScreen;
+
+        // screens and parts that keep a GUI state
+        private List<ISwitchboardPersistenceHandler> persistenceHandlers = new List<ISwitchboardPersistenceHandler>();
+
+        internal bool demoExpired;
+        internal int version;
+        internal string location;
+
+        public event SwAppClosing SwAppClosing;
+
+        public Window1()
+        {
+            InitializeComponent();
+
+            // start-up problems (App) are logged now that the tracer runs
+            Tracer.Clear();
+
+            shortcuts = new Shortcuts();
+            shortcuts.SetDefaults();
+
+            viewModel = new MainWindowViewModel();
+            DataContext = viewModel;
+            sessionReconnect = new SessionReconnect(this);
+
+            fullScreenButton.ToolTip = ResMan.GetString("strTipButtonFullScreen");
+            fullScreenEndButton.ToolTip = ResMan.GetString("strTipButtonFullScreenEnd");
+            encryptionKey.ToolTip = ResMan.GetString("strTipEncryptionIsActive");
+        }
+
+        #region ISwitchboardApp
+
+        public IPbxWrapper pbx { get { return _pbx; } }
+        public ISwAppUser mainUser { get { return _mainUser; } }
+        public ISwitchboardScreen currentScreen { get { return ISwitchboardScreen.Main; } }
+        public IAppLayout appLayout { get { return IAppLayout.None; } }
+
+        public void GuiStatusText(string text)
+        {
+            alarmControl.StatusInfo(text);
+        }
+
+        #endregion
+
+        #region session
+
+        private void StartSession()
+        {
+            sessionOMeter.SessionState = SessionOMeterControl.State.Connecting;
+            isPolling = false;
+            sessionWasConnected = false;
+            _mainUser = null;
+
+            string url = pbx.ConfigGetValue("url") as string;
+            viewModel.EncryptionKeyVisibility = (url != null && url.StartsWith("https:", StringComparison.OrdinalIgnoreCase)) ? Visibility.Visible : Visibility.Collapsed;
+            viewModel.Title = ResMan.GetString("strTitleName") + " - " + (pbx.ConfigGetValue("user") as string);
+
+            pbx.PbxSetupAsync(ResMan.GetString("strTitleName"), FlagsUpdateOptions.SideProxyUserDBUpdate);
+        }
+
+        /// <summary>
+        /// Ends the PBX session and sets it up anew (SessionReconnect, command RestartSession).
+        /// </summary>
+        internal void RestartSession()
+        {
+            sessionReconnect.countRestartSession++;
+            pbx.PbxShutdown();
+            StartSession();
+        }
+
+        private void SessionLost()
+        {
+            sessionOMeter.SessionState = SessionOMeterControl.State.Disconnected;
+            // a lost session is reconnected anew, a failed reconnect is repeated up to its limit
+            if (sessionWasConnected) sessionReconnect.Start();
+            else sessionReconnect.Continue();
+        }
+
+        #endregion
+
+        #region window
+
+        private void Window1_Loaded(object sender, RoutedEventArgs e)
+        {
+            ReadGuiStates();
+
+            _pbx = new PbxWrapperCreator().create(this);
+            pbx.ConfigReadFromFile();
+            Tracer.traceToBuf = ConfigBool("trace");
+            alarmControl.SetTraceButtonVisibility();
+            alarmControl.startUpErrorsConsidered = true;
+            if (ConfigBool("full-screen-startup") && viewModel.ButtonFullScreenEndVisibility != Visibility.Visible) ToggleFullScreen();
+
+            StartSession();
+        }
+
+        private void Window1_Closing(object sender, CancelEventArgs e)
+        {
+            try
+            {
+                WriteGuiStates();
+                if (SwAppClosing != null) SwAppClosing();
+                sessionReconnect.Stop();
+                if (pbx != null) pbx.PbxShutdown();
+            }
+            catch (Exception exc)
+            {
+                Tracer.LogException(exc, "Window1 closing");
+            }
+        }
+
+        internal void ToggleFullScreen()
+        {
+            if (viewModel.ButtonFullScreenEndVisibility == Visibility.Visible)
+            {
+                WindowStyle = windowStyleBeforeFullScreen;
+                WindowState = windowStateBeforeFullScreen;
+                viewModel.ButtonFullScreenEndVisibility = Visibility.Collapsed;
+            }
+            else
+            {
+                windowStyleBeforeFullScreen = WindowStyle;
+                windowStateBeforeFullScreen = WindowState;
+                WindowStyle = WindowStyle.None;
+                WindowState = WindowState.Maximized;
+                viewModel.ButtonFullScreenEndVisibility = Visibility.Visible;
+            }
+        }
+
+        private void FullScreen_Click(object sender, RoutedEventArgs e)
+        {
+            if (viewModel.ButtonFullScreenEndVisibility != Visibility.Visible) ToggleFullScreen();
+        }
+
+        private void FullScreenEnd_Click(object sender, RoutedEventArgs e)
+        {
+            if (viewModel.ButtonFullScreenEndVisibility == Visibility.Visible) ToggleFullScreen();
+        }
+
+        private bool ConfigBool(string name)
+        {
+            bool value;
+            return bool.TryParse(pbx.ConfigGetValue(name) as string, out value) && value;
+        }
+
+        #endregion
+
+        #region GUI states
+
+        /// <summary>
+        /// The GUI states are kept in a file of their own: the PBX wrapper rewrites swconfig.xml with its config only.
+        /// </summary>
+        private void ReadGuiStates()
+        {
+            XmlDocument doc = UtilFileIO.ReadFromApplicationData(guiStatesFile);
+            viewModel.SetDefaultPersistenceInfo();
+            viewModel.ReadPersistenceInfo(doc);
+            foreach (ISwitchboardPersistenceHandler handler in persistenceHandlers)
+            {
+                handler.SetDefaultPersistenceInfo();
+                handler.ReadPersistenceInfo(doc);
+            }
+        }
+
+        private void WriteGuiStates()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.AppendChild(doc.CreateXmlDeclaration("1.0", "UTF-8", null));
+            XmlNode guistates = doc.AppendChild(doc.CreateElement("switchboard")).AppendChild(doc.CreateElement("guistates"));
+
+            viewModel.WritePersistenceInfo(doc, guistates);
+            foreach (ISwitchboardPersistenceHandler handler in persistenceHandlers)
+            {
+                handler.WritePersistenceInfo(doc, guistates);
+            }
+            UtilFileIO.WriteToApplicationData(guiStatesFile, doc);
+        }
+
+        #endregion
+
+        #region commands
+
+        private void ConfirmAlarms_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            Tracer.ConfirmExceptionsToShell(ResMan.GetString("strButtonConfirmAlarms"));
+            alarmControl.ClearStatusError();
+        }
+
+        private void ConfirmWarnings_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            Tracer.ConfirmWarningsToShell(ResMan.GetString("strButtonConfirmWarnings"));
+            alarmControl.ClearStatusWarning();
+        }
+
+        private void ConfirmTrace_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            Tracer.ConfirmTraceToShell(ResMan.GetString("strButtonConfirmTrace"));
+        }
+
+        private void RestartSession_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            sessionReconnect.Stop();
+            RestartSession();
+        }
+
+        private void ResetWindow_Executed(object sender, ExecutedRoutedEventArgs e)
+        {
+            if (viewModel.ButtonFullScreenEndVisibility == Visibility.Visible) ToggleFullScreen();
+            viewModel.SetDefaultPersistenceInfo();
+        }
+
+        #endregion
+
+        #region IPbxGui: session
+
+        public void GuiPbxSetupCompleted(bool b, string info)
+        {
+            if (!b)
+            {
+                GuiLogWarning(info, null);
+                SessionLost();
+                return;
+            }
+            pbx.PbxUserInitializeAsync(this, true, pbx.ConfigGetValue("user") as string, true, pbx.ConfigGetValue("hwid") as string);
+        }
+
+        public void GuiPbxUserInitializeCompleted(int i, object context)
+        {
+            if (context != this) return;
+            if (i <= 0)
+            {
+                GuiLogWarning("User=" + pbx.ConfigGetValue("user"), null);
+                SessionLost();
+                return;
+            }
+
+            sessionWasConnected = true;
+            _mainUser = new SwUser(i, null, pbx.ConfigGetValue("user") as string) { cn = pbx.ConfigGetValue("user") as string };
+            if (!isPolling)
+            {
+                isPolling = true;
+                pbx.PbxBeginPoll();
+            }
+            pbx.PbxVersionAsync();
+            pbx.PbxLicenseAsync((pbx.ConfigGetValue("license") as string) ?? "");
+
+            sessionReconnect.Stop();
+            sessionReconnect.countConnectedSession++;
+            if (sessionOMeter.SessionState != SessionOMeterControl.State.ConnectedStandby)
+                sessionOMeter.SessionState = SessionOMeterControl.State.Connected;
+            alarmControl.StatusClear();
+        }
+
+        public void GuiVersionCompleted(string firmwarVersion, string gkID, string location, string serialNumber, int version)
+        {
+            this.version = version;
+            this.location = location;
+            sessionOMeter.ToolTip = string.Format("{0}: {1}\n{2}: {3}\n{4}: {5}\n{6}: {7}",
+                ResMan.GetString("strSessionSystemName"), gkID, ResMan.GetString("strSessionLocation"), location,
+                ResMan.GetString("strSessionFW"), firmwarVersion, ResMan.GetString("strSessionSoapVersion"), version);
+        }
+
+        public void GuiNotify(IPbxNotify notification, string info)
+        {
+            switch (notification)
+            {
+                case IPbxNotify.SessionLost:
+                    SessionLost();
+                    break;
+                case IPbxNotify.DemoExpired:
+                    demoExpired = true;
+                    sessionReconnect.Stop();
+                    alarmControl.GuiLogWarning(info, null);
+                    break;
+                case IPbxNotify.Limiter:
+                case IPbxNotify.Warning:
+                    alarmControl.GuiLogWarning(info, null);
+                    break;
+                case IPbxNotify.LicOk:
+                case IPbxNotify.TextInfo:
+                    alarmControl.StatusInfo(info);
+                    break;
+                case IPbxNotify.RootStandby_Connected:
+                case IPbxNotify.RootStandby_OperatorRegistered:
+                    sessionOMeter.SessionState = SessionOMeterControl.State.ConnectedStandby;
+                    break;
+                case IPbxNotify.RootStandby_Disconnected:
+                case IPbxNotify.RootStandby_OperatorUnregistered:
+                    if (sessionOMeter.SessionState == SessionOMeterControl.State.ConnectedStandby)
+                        sessionOMeter.SessionState = SessionOMeterControl.State.Connected;
+                    break;
+                default:
+                    if (Tracer.traceToBuf) Tracer.WriteLine("GuiNotify: {0} {1}", notification, info);
+                    break;
+            }
+        }
+
+        public void GuiLogException(string info, Exception exc)
+        {
+            alarmControl.GuiLogException(info, exc);
+        }
+
+        public void GuiLogWarning(string info, Exception exc)
+        {
+            alarmControl.GuiLogWarning(info, exc);
+        }
+
+        #endregion
+    }
+}
