@@ -51,6 +51,27 @@ namespace pelvovo.Tests
     }
 
     [Fact]
+    public void PolledUsersAreAddedUpdatedAndRemovedByGuid()
+    {
+      RecordingPbxGui gui = new RecordingPbxGui();
+      Upper upper = (Upper)new PbxWrapperCreator().create(gui);
+      UserList users = new UserList();
+      users.form = gui;
+      UserInfo alice = new UserInfo { cn = "Alice", guid = "g-a", active = true, e164 = "10", type = "ep", groups = new pelvovo.pbx.com.pelvovo.www.Group[0] };
+
+      users.UserHandler(alice, upper);
+      alice.e164 = "11";
+      users.UserHandler(alice, upper);
+      Assert.Equal("11", users.get_user_by_guid("g-a").e164);
+      Assert.Equal(IUserType.Ep, users.get_user_by_guid("g-a").usertype);
+
+      alice.active = false;
+      users.UserHandler(alice, upper);
+      Assert.Null(users.get_user_by_guid("g-a"));
+      Assert.Equal(new[] { "add Alice", "update Alice 11", "remove Alice" }, gui.notifications);
+    }
+
+    [Fact]
     public void LicenceReplyThatFailsTheCheckKeepsDemoMode()
     {
       RecordingPbxGui gui = new RecordingPbxGui();

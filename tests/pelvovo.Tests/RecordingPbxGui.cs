@@ -17,9 +17,9 @@ namespace pelvovo.Tests
     public void GuiAddCall(ICall call) { addedCalls.Add(call); }
     public void GuiRemoveCall(ICall call) { removedCalls.Add(call); }
 
-    public void GuiAddUser(IUser user) { }
-    public void GuiRemoveUser(IUser user) { }
-    public void GuiUpdateUser(IUser user) { }
+    public void GuiAddUser(IUser user) { notifications.Add("add " + user.name); }
+    public void GuiRemoveUser(IUser user) { notifications.Add("remove " + user.name); }
+    public void GuiUpdateUser(IUser user) { notifications.Add("update " + user.name + " " + user.e164); }
     public void GuiUpdateCall(ICall call) { }
     public void GuiUpdateCall(ICall call, object ldap, object ldapConfig, object ldapContext) { }
     public void GuiAsyncFindUserResult(object context, IUser user, IDiversion[] divs, int total, int curZIndex) { }

@@ -132,11 +132,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void InitializeAsync(string user, string appl, bool v, bool v501, bool v700, bool v800, bool vx1000) {
-            this.InitializeAsync(user, appl, v, v501, v700, v800, vx1000, null);
-        }
-
-        /// <remarks/>
         public void InitializeAsync(string user, string appl, bool v, bool v501, bool v700, bool v800, bool vx1000, object userState) {
             if ((this.InitializeOperationCompleted == null)) {
                 this.InitializeOperationCompleted = new System.Threading.SendOrPostCallback(this.OnInitializeOperationCompleted);
@@ -169,11 +164,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
                         disc,
                         hw});
             return ((int)(results[0]));
-        }
-
-        /// <remarks/>
-        public void UserInitializeAsync(int session, string user, bool xfer, bool disc, string hw) {
-            this.UserInitializeAsync(session, user, xfer, disc, hw, null);
         }
 
         /// <remarks/>
@@ -234,11 +224,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
                         session,
                         key});
             return ((int)(results[0]));
-        }
-
-        /// <remarks/>
-        public void EchoAsync(int session, int key) {
-            this.EchoAsync(session, key, null);
         }
 
         /// <remarks/>
@@ -329,11 +314,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void LicenseAsync(int session, string name) {
-            this.LicenseAsync(session, name, null);
-        }
-
-        /// <remarks/>
         public void LicenseAsync(int session, string name, object userState) {
             if ((this.LicenseOperationCompleted == null)) {
                 this.LicenseOperationCompleted = new System.Threading.SendOrPostCallback(this.OnLicenseOperationCompleted);
@@ -366,11 +346,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
                         nonblocking,
                         globalsearch});
             return ((UserInfo[])(results[0]));
-        }
-
-        /// <remarks/>
-        public void FindUserAsync(string v501, string v700, string v800, string vx1000, string cn, string h323, string e164, int count, int nonblocking, bool globalsearch) {
-            this.FindUserAsync(v501, v700, v800, vx1000, cn, h323, e164, count, nonblocking, globalsearch, null);
         }
 
         /// <remarks/>
@@ -413,11 +388,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void LocationUrlAsync(string v501, string v700, string v800, string vx1000, string loc, bool nonblocking) {
-            this.LocationUrlAsync(v501, v700, v800, vx1000, loc, nonblocking, null);
-        }
-
-        /// <remarks/>
         public void LocationUrlAsync(string v501, string v700, string v800, string vx1000, string loc, bool nonblocking, object userState) {
             if ((this.LocationUrlOperationCompleted == null)) {
                 this.LocationUrlOperationCompleted = new System.Threading.SendOrPostCallback(this.OnLocationUrlOperationCompleted);
@@ -449,11 +419,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void CallsAsync(int session, string user) {
-            this.CallsAsync(session, user, null);
-        }
-
-        /// <remarks/>
         public void CallsAsync(int session, string user, object userState) {
             if ((this.CallsOperationCompleted == null)) {
                 this.CallsOperationCompleted = new System.Threading.SendOrPostCallback(this.OnCallsOperationCompleted);
@@ -477,11 +442,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
             object[] results = this.Invoke("Admin", new object[] {
                         xml});
             return ((string)(results[0]));
-        }
-
-        /// <remarks/>
-        public void AdminAsync(string xml) {
-            this.AdminAsync(xml, null);
         }
 
         /// <remarks/>
@@ -517,11 +477,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void UserCallAsync(int user, string cn, string e164, string h323, int adv, Info[] info, int rc, string srce164) {
-            this.UserCallAsync(user, cn, e164, h323, adv, info, rc, srce164, null);
-        }
-
-        /// <remarks/>
         public void UserCallAsync(int user, string cn, string e164, string h323, int adv, Info[] info, int rc, string srce164, object userState) {
             if ((this.UserCallOperationCompleted == null)) {
                 this.UserCallOperationCompleted = new System.Threading.SendOrPostCallback(this.OnUserCallOperationCompleted);
@@ -552,11 +507,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void UserConnectAsync(int call) {
-            this.UserConnectAsync(call, null);
-        }
-
-        /// <remarks/>
         public void UserConnectAsync(int call, object userState) {
             if ((this.UserConnectOperationCompleted == null)) {
                 this.UserConnectOperationCompleted = new System.Threading.SendOrPostCallback(this.OnUserConnectOperationCompleted);
@@ -579,11 +529,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
                         call,
                         cause,
                         info});
-        }
-
-        /// <remarks/>
-        public void UserClearAsync(int call, int cause, Info[] info) {
-            this.UserClearAsync(call, cause, info, null);
         }
 
         /// <remarks/>
@@ -616,11 +561,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
                         info,
                         rc});
             return ((int)(results[0]));
-        }
-
-        /// <remarks/>
-        public void UserRedirectAsync(int call, string cn, string e164, string h323, Info[] info, int rc) {
-            this.UserRedirectAsync(call, cn, e164, h323, info, rc, null);
         }
 
         /// <remarks/>
@@ -658,11 +598,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void UserRerouteAsync(int call, string cn, string e164, string h323, Info[] info) {
-            this.UserRerouteAsync(call, cn, e164, h323, info, null);
-        }
-
-        /// <remarks/>
         public void UserRerouteAsync(int call, string cn, string e164, string h323, Info[] info, object userState) {
             if ((this.UserRerouteOperationCompleted == null)) {
                 this.UserRerouteOperationCompleted = new System.Threading.SendOrPostCallback(this.OnUserRerouteOperationCompleted);
@@ -691,11 +626,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void UserTransferAsync(int a, int b) {
-            this.UserTransferAsync(a, b, null);
-        }
-
-        /// <remarks/>
         public void UserTransferAsync(int a, int b, object userState) {
             if ((this.UserTransferOperationCompleted == null)) {
                 this.UserTransferOperationCompleted = new System.Threading.SendOrPostCallback(this.OnUserTransferOperationCompleted);
@@ -720,11 +650,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
                         user,
                         num});
             return ((string)(results[0]));
-        }
-
-        /// <remarks/>
-        public void UserLocalNumAsync(int user, string num) {
-            this.UserLocalNumAsync(user, num, null);
         }
 
         /// <remarks/>
@@ -756,11 +681,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
                         rc,
                         info});
             return ((int)(results[0]));
-        }
-
-        /// <remarks/>
-        public void UserPickupAsync(int user, string cn, int call, string group, int rc, Info[] info) {
-            this.UserPickupAsync(user, cn, call, group, rc, info, null);
         }
 
         /// <remarks/>
@@ -799,11 +719,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void UserMessageAsync(int user, string e164, string h323, string msg, string src_e164, string src_dn) {
-            this.UserMessageAsync(user, e164, h323, msg, src_e164, src_dn, null);
-        }
-
-        /// <remarks/>
         public void UserMessageAsync(int user, string e164, string h323, string msg, string src_e164, string src_dn, object userState) {
             if ((this.UserMessageOperationCompleted == null)) {
                 this.UserMessageOperationCompleted = new System.Threading.SendOrPostCallback(this.OnUserMessageOperationCompleted);
@@ -836,11 +751,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void UserParkAsync(int call, string cn, int position) {
-            this.UserParkAsync(call, cn, position, null);
-        }
-
-        /// <remarks/>
         public void UserParkAsync(int call, string cn, int position, object userState) {
             if ((this.UserParkOperationCompleted == null)) {
                 this.UserParkOperationCompleted = new System.Threading.SendOrPostCallback(this.OnUserParkOperationCompleted);
@@ -866,11 +776,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void UserRetrieveAsync(int call) {
-            this.UserRetrieveAsync(call, null);
-        }
-
-        /// <remarks/>
         public void UserRetrieveAsync(int call, object userState) {
             if ((this.UserRetrieveOperationCompleted == null)) {
                 this.UserRetrieveOperationCompleted = new System.Threading.SendOrPostCallback(this.OnUserRetrieveOperationCompleted);
@@ -892,11 +797,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
             this.Invoke("UserHold", new object[] {
                         call,
                         remote});
-        }
-
-        /// <remarks/>
-        public void UserHoldAsync(int call, bool remote) {
-            this.UserHoldAsync(call, remote, null);
         }
 
         /// <remarks/>
@@ -925,11 +825,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
         }
 
         /// <remarks/>
-        public void UserRcAsync(int call, int rc) {
-            this.UserRcAsync(call, rc, null);
-        }
-
-        /// <remarks/>
         public void UserRcAsync(int call, int rc, object userState) {
             if ((this.UserRcOperationCompleted == null)) {
                 this.UserRcOperationCompleted = new System.Threading.SendOrPostCallback(this.OnUserRcOperationCompleted);
@@ -944,11 +839,6 @@ namespace pelvovo.pbx.com.pelvovo.www {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
                 this.UserRcCompleted(this, new System.ComponentModel.AsyncCompletedEventArgs(invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
-        }
-
-        /// <remarks/>
-        public new void CancelAsync(object userState) {
-            base.CancelAsync(userState);
         }
     }
 
