@@ -28,11 +28,6 @@ namespace switchboard
       set { SetValue(CountDownProperty, value); }
     }
 
-    /// <summary>
-    /// Raised when the session state changes.
-    /// </summary>
-    public event SwNotify_NewSessionState NewSessionState;
-
     private FrameworkElement countDown;
 
     static SessionOMeterControl()
@@ -49,12 +44,7 @@ namespace switchboard
 
     private static void OnChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-      SessionOMeterControl meter = (SessionOMeterControl)d;
-      meter.ShowCountDown();
-      if (e.Property == SessionStateProperty && meter.NewSessionState != null)
-      {
-        meter.NewSessionState((State)e.NewValue);
-      }
+      ((SessionOMeterControl)d).ShowCountDown();
     }
 
     private void ShowCountDown()

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
@@ -26,9 +25,6 @@ namespace switchboard
         private bool sessionWasConnected;
         private WindowStyle windowStyleBeforeFullScreen;
         private WindowState windowStateBeforeFullScreen;
-
-        // screens and parts that keep a GUI state
-        private List<ISwitchboardPersistenceHandler> persistenceHandlers = new List<ISwitchboardPersistenceHandler>();
 
         internal bool demoExpired;
         internal int version;
@@ -182,11 +178,6 @@ namespace switchboard
             XmlDocument doc = UtilFileIO.ReadFromApplicationData(guiStatesFile);
             viewModel.SetDefaultPersistenceInfo();
             viewModel.ReadPersistenceInfo(doc);
-            foreach (ISwitchboardPersistenceHandler handler in persistenceHandlers)
-            {
-                handler.SetDefaultPersistenceInfo();
-                handler.ReadPersistenceInfo(doc);
-            }
         }
 
         private void WriteGuiStates()
@@ -196,10 +187,6 @@ namespace switchboard
             XmlNode guistates = doc.AppendChild(doc.CreateElement("switchboard")).AppendChild(doc.CreateElement("guistates"));
 
             viewModel.WritePersistenceInfo(doc, guistates);
-            foreach (ISwitchboardPersistenceHandler handler in persistenceHandlers)
-            {
-                handler.WritePersistenceInfo(doc, guistates);
-            }
             UtilFileIO.WriteToApplicationData(guiStatesFile, doc);
         }
 
