@@ -639,17 +639,7 @@ namespace pelvovo.ldap
 
         private string TrimCanonicalNumber(string e164)
         {
-            string trimmed = null;
-            if (String.IsNullOrEmpty(e164))
-                return null;
-
-            for (int i = 0; i < e164.Length; i++)
-            {
-                char c = e164[i];
-                if ((c >= '0' && c <= '9') || c == '+' || c == '*' || c == '#')
-                    trimmed += c;
-            }
-            return trimmed;
+            return Util.TrimCanonicalNumber(e164);
         }
 
         public bool StartsWith(string number, string match)

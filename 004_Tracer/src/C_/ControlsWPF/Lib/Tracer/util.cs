@@ -29,6 +29,7 @@ namespace pelvovo.util
     /// <summary>
     /// Keeps the characters of a canonical number that count when numbers are compared: digits, '+', '*' and '#'.
     /// </summary>
+    /// <returns>Returns null if none of them is in the number.</returns>
     public static string TrimCanonicalNumber(string number)
     {
       if (string.IsNullOrEmpty(number)) return null;
@@ -38,7 +39,7 @@ namespace pelvovo.util
       {
         if (c == '+' || dialChars.IndexOf(c) >= 0) trimmed.Append(c);
       }
-      return trimmed.ToString();
+      return trimmed.Length > 0 ? trimmed.ToString() : null;
     }
 
     /// <summary>
