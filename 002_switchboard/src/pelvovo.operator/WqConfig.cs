@@ -56,7 +56,7 @@ namespace switchboard
       {
          this.TimeMapEntries = new TimeMapEntries();
          BoolStates = new BoolStateEntries(this);
-         SelectedBoolState = IBoolState.UNKNOWN;
+         SelectedBoolState = IBoolState.Auto;
          wqIndex = "wq1";
          Mode = ViewMode.Admin;
          IsCheckedShowConnectedCalls = true;
@@ -125,7 +125,7 @@ namespace switchboard
       {
          RemoveInvalidTimeMaps();
          if (oldConfig == null) {
-            oldConfig = new WqConfig(wqIndex, null, null, IBoolState.UNKNOWN, null, IsCheckedShowConnectedCalls);
+            oldConfig = new WqConfig(wqIndex, null, null, IBoolState.Auto, null, IsCheckedShowConnectedCalls);
          }
          oldConfig.maps = new TimeMap[TimeMapEntries.Count];
          int index = 0;

@@ -34,7 +34,8 @@ namespace pelvovo.pbx
 		FTY_REMOTE_CONTROL_DTMF_DIGIT,          /*!< Paramater digit to be send via dtmf */
 		FTY_REMOTE_CONTROL_ON_HOLD,             /*!< Call must be on hold */
 		FTY_REMOTE_CONTROL_MIC_ON,              /*!< Paramter: Pseudo call handle with the ID of the calling user (checked cc and provide-user-mic) if not -1 */
-		FTY_REMOTE_CONTROL_MIC_OFF              /*!< Paramter: Pseudo call handle with the ID of the calling user (checked cc, provide-user-mic and users mic) if not -1  */
+		FTY_REMOTE_CONTROL_MIC_OFF,             /*!< Paramter: Pseudo call handle with the ID of the calling user (checked cc, provide-user-mic and users mic) if not -1  */
+		FTY_REMOTE_CONTROL_CAMP_ON              /*!< Call completion: camps on the busy callee of an outgoing call (switchboard's CallCompletion) */
 	}
 
 	public enum IPresenceActivity  // DONT CHANGE THE ORDER OR GAPS. Is used as indizies in Device.cs

@@ -149,7 +149,7 @@ namespace switchboard
             {                
                 entry.Trace(viewModel.Calls.GetCallCount("park:add"), 0);
             }            
-            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.IPbxNotifyIdUpdateParkCount, viewModel.Calls.Count.ToString());
+            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.ParkedCallsCountChanged, viewModel.Calls.Count.ToString());
 
             JournalEntry journalEntry = swApp.JournalEntryLookupByConfID(entry.confID);
             if (journalEntry != null)
@@ -185,7 +185,7 @@ namespace switchboard
             }
             if (entry.IsTimeouted) DecrementTimeoutedCallsCount();
             viewModel.RemoveCall(entry);                        
-            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.IPbxNotifyIdUpdateParkCount, viewModel.Calls.Count.ToString());
+            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.ParkedCallsCountChanged, viewModel.Calls.Count.ToString());
         }       
 
         public void SwitchboardUpdateCall(pelvovo.pbx.ICall call)
@@ -251,7 +251,7 @@ namespace switchboard
         {
             viewModel.Calls.ClearCalls();
             monitors.Clear();
-            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.IPbxNotifyIdUpdateParkCount, viewModel.Calls.Count.ToString());
+            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.ParkedCallsCountChanged, viewModel.Calls.Count.ToString());
         }        
 
         public bool ProcessShortcut(Shortcuts.ActionType action)
@@ -376,13 +376,13 @@ namespace switchboard
         internal void IncrementTimeoutedCallsCount()
         {
             timeoutedCallsCount++;
-            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.IPbxNotifyIdTimeoutedParkCount, timeoutedCallsCount.ToString());
+            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.ParkedCallsTimeoutedCountChanged, timeoutedCallsCount.ToString());
         }
 
         internal void DecrementTimeoutedCallsCount()
         {
             if (timeoutedCallsCount > 0) timeoutedCallsCount--;
-            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.IPbxNotifyIdTimeoutedParkCount, timeoutedCallsCount.ToString());
+            swApp.GuiNotify(pelvovo.pbx.IPbxNotify.ParkedCallsTimeoutedCountChanged, timeoutedCallsCount.ToString());
         }
 
         private void DoubleClickAction()

@@ -15,7 +15,7 @@ namespace switchboard
     /// <summary>
     /// Interaction logic for ActiveCallsOutControl.xaml
     /// </summary>
-	public partial class ActiveCallsOutControl : UserControl, ISwitchboardPersistenceHandler, ISwitchboardCallHandler, IDragHelper, IDropHelper
+	public partial class ActiveCallsOutControl : UserControl, ISwitchboardPersistenceHandler, ISwitchboardCallHandler, ISwitchboardActiveCallHandler, IDragHelper, IDropHelper
 	{
 
 		private CallEntriesViewModel viewModel;
@@ -157,7 +157,7 @@ namespace switchboard
 			updateEntry = callOutEntry;
 			CallEntry.Display(call, ref calltype, ref to, ref info);
 			int state = call.state & 0xF;
-			if (callOutEntry.CallState != (int)ICallState.CALL_STATE_CONNECT && state == (int)ICallState.CALL_STATE_CONNECT) {
+			if (callOutEntry.CallState != (int)ICallState.CONNECT && state == (int)ICallState.CONNECT) {
 				selectLine = true;
 			}
 			callOutEntry.For = to;
@@ -178,8 +178,8 @@ namespace switchboard
 
 			if (speedyCallDeletion) {
 				switch ((ICallState)callOutEntry.CallState) {
-					case ICallState.CALL_STATE_DISC_SENT:
-					case ICallState.CALL_STATE_DISC_RECEIVED:
+					case ICallState.DISC_OUT:
+					case ICallState.DISC_IN:
 						if (Tracer.traceToBuf) {
 							Tracer.WriteLine("out:auto-clear({0}) {1}", callOutEntry.call_handle, viewModel.Calls.GetCallCount(""));
 						}
@@ -245,7 +245,7 @@ namespace switchboard
 				return entry.call_handle;
 			}
 
-			callState = ICallState.CALL_STATE_IDLE;
+			callState = ICallState.IDLE;
 			isOnHold = false;
 			return 0;
 		}
@@ -337,7 +337,7 @@ namespace switchboard
 		public void GuiNotify(IPbxNotify notification, string info)
 		{
 			switch (notification) {
-				case IPbxNotify.PbxnApsReq:
+				case IPbxNotify.CallClearForUnknownHandle:
 
 					// # handle=23
 					string callHandle = info != null && info.StartsWith("handle=") ? info.Replace("handle=", "") : null;
@@ -365,7 +365,7 @@ namespace switchboard
 		{
 			CallEntry entry = viewModel.SelectedItem as CallEntry;
 			if (entry != null && swApp != null && swApp.pbx != null) {
-				swApp.pbx.PbxUserRcAsync(entry.call_handle, (int) IPbxUserRc.PbxuRcCampON);
+				swApp.pbx.PbxUserRcAsync(entry.call_handle, (int) IPBXUserRc.FTY_REMOTE_CONTROL_CAMP_ON);
 			}
 		}
 
@@ -520,7 +520,7 @@ namespace switchboard
             {
                 switch ((ICallState)entry.CallState)
                 {
-                    case ICallState.CALL_STATE_CONNECT:
+                    case ICallState.CONNECT:
                         // toggle: Hold/Retrieve
                         {
                             if (entry.IsOnHold)
@@ -534,8 +534,8 @@ namespace switchboard
                             }
                         }
                         break;
-                    case ICallState.CALL_STATE_DISC_SENT:
-                    case ICallState.CALL_STATE_DISC_RECEIVED:
+                    case ICallState.DISC_OUT:
+                    case ICallState.DISC_IN:
                         // release call
                         {
                             swApp.pbx.PbxClearAsync(entry.CallHandleForDisc);

@@ -102,7 +102,7 @@ namespace switchboard
             fe.ContextMenu.Items.Add(this.entry_headerItem);
             fe.ContextMenu.Items.Add(this.entry_headerSeparator);
 
-            if((this.entry_connectItem != null) && (entry.CallState < (int)SwitchboardManager_Abstract.CallState.Meet))
+            if((this.entry_connectItem != null) && (entry.CallState < (int)pelvovo.pbx.ICallState.CONNECT))
             {
                 fe.ContextMenu.Items.Add(this.entry_connectItem);
             }
@@ -126,7 +126,7 @@ namespace switchboard
                 }
             }
 
-            if(entry.CallState < (int)SwitchboardManager_Abstract.CallState.Error)
+            if(entry.CallState < (int)pelvovo.pbx.ICallState.DISC_IN)
             {
                 if(this.entry_parkItem != null)
                 {
@@ -137,7 +137,7 @@ namespace switchboard
                     fe.ContextMenu.Items.Add(this.entry_disconnectItem);
                 }
             }
-            if(entry.CallState == (int)SwitchboardManager_Abstract.CallState.Meet)
+            if(entry.CallState == (int)pelvovo.pbx.ICallState.CONNECT)
             {
                 if(this.entry_holdItem != null)
                 {
@@ -149,7 +149,7 @@ namespace switchboard
                 }
             }
 
-            if((entry.CallState == (int)SwitchboardManager_Abstract.CallState.Onhold)
+            if((entry.CallState == (int)pelvovo.pbx.ICallState.PARKED)
                 && (this.entry_unparkItem != null))
             {
                 fe.ContextMenu.Items.Add(this.entry_unparkItem);

@@ -1,4 +1,5 @@
 using System;
+using pelvovo.pbx;
 
 namespace switchboard
 {
@@ -7,10 +8,59 @@ namespace switchboard
   /// </summary>
   public interface ISwitchboardApp
   {
+    IPbxWrapper pbx { get; }
+    ISwAppUser mainUser { get; }
+    JournalControl journalList { get; }
     ISwitchboardScreen currentScreen { get; }
     IAppLayout appLayout { get; }
+    string emailDomain { get; }
+    bool dirtyCfgWQ1 { get; set; }
+    bool wqPickupAsRedirect { get; }
 
+    void Add_SwNotify_NewConfig(SwNotify_NewConfig handler);
+    void TrySearchSetInputFocus();
     void GuiLogException(string info, Exception exc);
+    void GuiNotify(IPbxNotify notification, string info);
+
+    void CallRedirectOrPark(CallEntry entry, string guid, string cn, string e164, string h323);
+    PhoneRecordingAssignment GetPhoneRecordingAssignment(ref string recording, ref string greeting);
+    void SetPhoneRecordingStatus(PhoneRecordingStatus status);
+    void TryHideWQCallByConfId(string confId);
+    void TryHideXferCallByConfId(string confId);
+
+    void JournalAddCall(CallEntry entry, ICall call, bool noStateLimit, bool noTimeLimit);
+    void JournalUpdateCall(CallEntry entry, ICall call);
+    void JournalUpdateCall(string confId, SearchResultLdapEntry ldapResult);
+    void JournalCopyLDAPEntryToCallEntry(CallEntry entry, ICall call);
+    SearchResultLdapEntry JournalLdapEntryByConfID(string confId);
+    JournalEntry JournalEntryLookupByConfID(string confId);
+    void JournalTryAddCallDispatchEvent(string confId, CallDispatchEvent.CallDispatchEventType type, string guid = null, string cn = null, string e164 = null, string h323 = null);
+    bool MailtoURLMessage_FromCall(JournalEntry entry, ref string title, ref string body, ref string e164CallBack);
+    void WebClick(string uri);
+  }
+
+  /// <summary>
+  /// A screen that shows calls: Window1 hands it the calls it stores itself in (ICall "ISwitchboardCallHandler").
+  /// </summary>
+  public interface ISwitchboardCallHandler
+  {
+    void SwitchboardAddCall(ICall call, SwitchboardCallContext swCallContext);
+    void SwitchboardRemoveCall(ICall call);
+    void SwitchboardUpdateCall(ICall call);
+    void SwitchboardUpdateCall(ICall call, object ldap, object ldapConfig, object ldapContext);
+    void SwitchboardUserInitializeCompleted(int result, SwAppUserInitializeContext context);
+    string SwitchboardGetSupportContext();
+  }
+
+  /// <summary>
+  /// A list of the operator's own calls (incoming, outgoing) that the call commands act on.
+  /// </summary>
+  public interface ISwitchboardActiveCallHandler
+  {
+    int GetActiveCallHandle();
+    CallEntry GetActiveCallEntry();
+    int GetActiveCallHandle(ref ICallState callState, ref bool isOnHold);
+    int GetTwoSelectedCallHandles(ref int one, ref int two);
   }
 
   public enum IAppLayout

@@ -5,7 +5,7 @@ using pelvovo.util;
 namespace switchboard
 {
     /// <summary>
-    /// The PBX wrapper's results for the screens (calls, users, directory, waiting queues). The screens
+    /// The PBX wrapper's results for the screens (users, directory, locations, waiting queues). The screens
     /// that receive them are joined into Window1 by their own issues; until then the results are traced.
     /// </summary>
     public partial class Window1
@@ -18,10 +18,6 @@ namespace switchboard
         public void GuiAddUser(IUser user) { TraceForScreens("GuiAddUser", user.name); }
         public void GuiRemoveUser(IUser user) { TraceForScreens("GuiRemoveUser", user.name); }
         public void GuiUpdateUser(IUser user) { TraceForScreens("GuiUpdateUser", user.name); }
-        public void GuiAddCall(ICall call) { TraceForScreens("GuiAddCall", call.handle); }
-        public void GuiRemoveCall(ICall call) { TraceForScreens("GuiRemoveCall", call.handle); }
-        public void GuiUpdateCall(ICall call) { TraceForScreens("GuiUpdateCall", call.handle); }
-        public void GuiUpdateCall(ICall call, object ldap, object ldapConfig, object ldapContext) { TraceForScreens("GuiUpdateCall(ldap)", call.handle); }
         public void GuiAsyncFindUserResult(object context, IUser user, IDiversion[] divs, int total, int curZIndex) { TraceForScreens("GuiAsyncFindUserResult", total); }
         public void GuiAsyncGetCallsResult(object context, ICall[] calls) { TraceForScreens("GuiAsyncGetCallsResult", calls.Length); }
         public void GuiAsyncQueryDiversionResult(object context, IDiversion[] diversions, string gi, string description) { TraceForScreens("GuiAsyncQueryDiversionResult", gi); }
@@ -32,6 +28,5 @@ namespace switchboard
         public void GuiPbxUserLocalNumCompleted(string result, object context) { TraceForScreens("GuiPbxUserLocalNumCompleted", result); }
         public void GuiUpdateLocationProxy(string url, string location, bool isNewProxy, bool soapExclude, string error, bool removed, bool isRoot) { TraceForScreens("GuiUpdateLocationProxy", location); }
         public void GuiWqQueryNightSwitchResult(WqConfig wqConfig, object context) { TraceForScreens("GuiWqQueryNightSwitchResult", wqConfig.wqName); }
-        public void GuiUserDBUpdate(string ip, string location, IUser user, IUserDBUpdateAction action, IGroup[] oldGroups) { TraceForScreens("GuiUserDBUpdate " + action, user.name); }
     }
 }

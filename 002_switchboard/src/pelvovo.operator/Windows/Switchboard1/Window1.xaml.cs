@@ -88,6 +88,7 @@ namespace switchboard
         {
             sessionReconnect.countRestartSession++;
             pbx.PbxShutdown();
+            StopCallScreens();
             StartSession();
         }
 
@@ -105,10 +106,11 @@ namespace switchboard
 
         private void Window1_Loaded(object sender, RoutedEventArgs e)
         {
-            ReadGuiStates();
-
             _pbx = new PbxWrapperCreator().create(this);
             pbx.ConfigReadFromFile();
+            CreateCallScreens();
+            ReadGuiStates();
+            RaiseNewConfig();
             Tracer.traceToBuf = ConfigBool("trace");
             alarmControl.SetTraceButtonVisibility();
             alarmControl.startUpErrorsConsidered = true;
@@ -122,6 +124,7 @@ namespace switchboard
             try
             {
                 WriteGuiStates();
+                journal.WriteEntriesToFile();
                 if (SwAppClosing != null) SwAppClosing();
                 sessionReconnect.Stop();
                 if (pbx != null) pbx.PbxShutdown();
@@ -178,6 +181,7 @@ namespace switchboard
             XmlDocument doc = UtilFileIO.ReadFromApplicationData(guiStatesFile);
             viewModel.SetDefaultPersistenceInfo();
             viewModel.ReadPersistenceInfo(doc);
+            ReadScreensGuiStates(doc);
         }
 
         private void WriteGuiStates()
@@ -187,6 +191,7 @@ namespace switchboard
             XmlNode guistates = doc.AppendChild(doc.CreateElement("switchboard")).AppendChild(doc.CreateElement("guistates"));
 
             viewModel.WritePersistenceInfo(doc, guistates);
+            WriteScreensGuiStates(doc, guistates);
             UtilFileIO.WriteToApplicationData(guiStatesFile, doc);
         }
 
@@ -221,6 +226,7 @@ namespace switchboard
         {
             if (viewModel.ButtonFullScreenEndVisibility == Visibility.Visible) ToggleFullScreen();
             viewModel.SetDefaultPersistenceInfo();
+            ResetScreensGuiStates();
         }
 
         #endregion
@@ -240,6 +246,8 @@ namespace switchboard
 
         public void GuiPbxUserInitializeCompleted(int i, object context)
         {
+            SwAppUserInitializeContext userContext = context as SwAppUserInitializeContext;
+            if (userContext != null && userContext.wq != null) userContext.wq.SwitchboardUserInitializeCompleted(i, userContext);
             if (context != this) return;
             if (i <= 0)
             {
@@ -249,7 +257,9 @@ namespace switchboard
             }
 
             sessionWasConnected = true;
-            _mainUser = new SwUser(i, null, pbx.ConfigGetValue("user") as string) { cn = pbx.ConfigGetValue("user") as string };
+            IUser user = pbx.get_user_by_handle(i);
+            string name = pbx.ConfigGetValue("user") as string;
+            _mainUser = (user != null) ? new SwUser(i, user.e164, user.h323) { cn = user.name, node = user.node } : new SwUser(i, null, name) { cn = name };
             if (!isPolling)
             {
                 isPolling = true;
@@ -305,6 +315,7 @@ namespace switchboard
                     break;
                 default:
                     if (Tracer.traceToBuf) Tracer.WriteLine("GuiNotify: {0} {1}", notification, info);
+                    GuiNotifyScreens(notification, info);
                     break;
             }
         }

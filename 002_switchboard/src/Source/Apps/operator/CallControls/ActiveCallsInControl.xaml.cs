@@ -18,7 +18,7 @@ namespace switchboard
     /// Interaction logic for ActiveCallsInControl.xaml
     /// </summary>
     public partial class ActiveCallsInControl : UserControl, ISwitchboardPersistenceHandler, 
-                                                             ISwitchboardCallHandler, IDragHelper, IDropHelper
+                                                             ISwitchboardCallHandler, ISwitchboardActiveCallHandler, IDragHelper, IDropHelper
     {
         public object dropContext
         {
@@ -38,7 +38,7 @@ namespace switchboard
         {
             bool newCall;
             bool divertedCall;
-            string from = Strings.STRING_ANONYMOUS;
+            string from = ResMan.GetString("strTipAnonymous");
             string forWho = swApp.mainUser.h323;
             string info = String.Empty;
 
@@ -47,7 +47,7 @@ namespace switchboard
             var entry = new ActiveCallInEntry(swCallContext, call, from, forWho, info, call.state, divertedCall, viewModel.Calls.Count+1, hasRecordConfig);
 
             call.application_context_set(viewModel, entry);
-            call.application_context_set(Strings.STRING_ISWITCHBOARD_CALL_HANDLER, this);
+            call.application_context_set("ISwitchboardCallHandler", this);
 
             entry.IsDivertedCall = divertedCall;
 
@@ -56,10 +56,10 @@ namespace switchboard
 
             if (Tracer.traceToBuf)
             {
-                entry.Trace(viewModel.Calls.GetCallCount(Strings.STRING_CALL_IN_ADD), 0);
+                entry.Trace(viewModel.Calls.GetCallCount("in:add"), 0);
             }
 
-            if (entry.CallState == CALL_STATE.CONNECTED)
+            if (entry.CallState == (int)ICallState.CONNECT)
             {
                 viewModel.SelectedItem = entry;
             }
@@ -91,7 +91,7 @@ namespace switchboard
 
             if (Tracer.traceToBuf)
             {
-                entry.Trace(viewModel.Calls.GetCallCount(Strings.STRING_CALL_IN_REM), 0);
+                entry.Trace(viewModel.Calls.GetCallCount("in:rem"), 0);
             }
 
             viewModel.RemoveCall(entry);
@@ -105,7 +105,7 @@ namespace switchboard
             bool divertedCall;
             bool becameActive = false;
             var entry = (ActiveCallInEntry)call.application_context_get_as(viewModel, typeof(ActiveCallInEntry));
-            string from = Strings.STRING_ANONYMOUS;
+            string from = ResMan.GetString("strTipAnonymous");
             string forWho = swApp.mainUser.h323;
             string info = call.display ?? String.Empty;
 
@@ -120,7 +120,7 @@ namespace switchboard
 
             int newState = call.state & 0xf;
 
-            if (entry.CallState != CALL_STATE.CONNECTED && newState == CALL_STATE.CONNECTED)
+            if (entry.CallState != (int)ICallState.CONNECT && newState == (int)ICallState.CONNECT)
             {
                 becameActive = true;
             }
@@ -134,7 +134,7 @@ namespace switchboard
 
             if (Tracer.traceToBuf)
             {
-                entry.Trace(viewModel.Calls.GetCallCount(Strings.STRING_CALL_IN_UPD), 0);
+                entry.Trace(viewModel.Calls.GetCallCount("in:upd"), 0);
             }
 
             if (becameActive)
@@ -158,8 +158,8 @@ namespace switchboard
             {
                 switch (entry.CallState)
                 {
-                    case CALL_STATE.DISCONNECTED:
-                    case CALL_STATE.IDLE:
+                    case (int)ICallState.DISC_IN:
+                    case (int)ICallState.IDLE:
                         {
                             if (Tracer.traceToBuf)
                             {
@@ -484,7 +484,7 @@ namespace switchboard
                 ref noRedirectWarningList, ref prefixTrunkLine, ref prefixCountry, ref unused1, ref publicDomain, ref sourceExcludes);
 
             // verify speedy call option
-            string speedyCallValue = swApp.pbx.ConfigGetValue(Strings.STRING_CFG_SPEEDY_CALL_DELETION) as string;
+            string speedyCallValue = swApp.pbx.ConfigGetValue("speedy-call-deletion") as string;
             if (speedyCallValue != null)
             {
                 speedyCallDeletion = Boolean.Parse(speedyCallValue);
@@ -591,7 +591,7 @@ namespace switchboard
             {
                 switch (entry.CallState)
                 {
-                    case CALL_STATE.CONNECTED:
+                    case (int)ICallState.CONNECT:
                         {
                             // disable connect button if retrieve button is active.
                             // retrieve without connect is possible
@@ -607,14 +607,14 @@ namespace switchboard
                         }
                         break;
 
-                    case CALL_STATE.ALERTING:
+                    case (int)ICallState.ALERT:
                         {
                             swApp.pbx.PbxAcceptAsync(entry.call_handle);
                         }
                         break;
 
-                    case CALL_STATE.DISCONNECTED:
-                    case CALL_STATE.IDLE:
+                    case (int)ICallState.DISC_IN:
+                    case (int)ICallState.IDLE:
                         {
                             swApp.pbx.PbxClearAsync(entry.CallHandleForDisc);
                         }
@@ -637,7 +637,7 @@ namespace switchboard
 
             if (swApp != null && swApp.pbx != null && entry != null)
             {
-                swApp.pbx.PbxUserRcAsync(entry.call_handle, PbxRcCmd.RcCmd_Phone_Start);
+                swApp.pbx.PbxUserRcAsync(entry.call_handle, (int)IPBXUserRc.FTY_REMOTE_CONTROL_REC_ON);
                 swApp.TrySearchSetInputFocus();
             }
         }
@@ -653,7 +653,7 @@ namespace switchboard
 
             if (swApp != null && swApp.pbx != null && entry != null)
             {
-                swApp.pbx.PbxUserRcAsync(entry.call_handle, PbxRcCmd.RcCmd_Phone_Stop);
+                swApp.pbx.PbxUserRcAsync(entry.call_handle, (int)IPBXUserRc.FTY_REMOTE_CONTROL_REC_OFF);
                 swApp.TrySearchSetInputFocus();
             }
         }
@@ -687,8 +687,8 @@ namespace switchboard
             if (call.e164.StartsWith(prefixTrunkLine))
             {
                 int newState = call.state & 0xf;
-                if (newState != CALL_STATE.CONNECTED || oldState >= CALL_STATE.CONNECTED || entry.IsOnHold
-                    || entry.IsFallBackCall || entry.CallState > CALL_STATE.CONNECTED)
+                if (newState != (int)ICallState.CONNECT || oldState >= (int)ICallState.CONNECT || entry.IsOnHold
+                    || entry.IsFallBackCall || entry.CallState > (int)ICallState.CONNECT)
                 {
                     return;
                 }
@@ -697,7 +697,7 @@ namespace switchboard
                 if (swApp != null && swApp.pbx != null)
                 {
                     entry.wasGreeted = true;
-                    swApp.pbx.PbxUserRcAsync(entry.call_handle, PbxRcCmd.RcCmd_Phone_Start);
+                    swApp.pbx.PbxUserRcAsync(entry.call_handle, (int)IPBXUserRc.FTY_REMOTE_CONTROL_REC_ON);
                 }
             }
         }
@@ -713,7 +713,7 @@ namespace switchboard
 
             if (swApp != null && swApp.pbx != null && entry != null)
             {
-                swApp.pbx.PbxUserRcAsync(entry.call_handle, PbxRcCmd.RcCmd_Phone_Stop);
+                swApp.pbx.PbxUserRcAsync(entry.call_handle, (int)IPBXUserRc.FTY_REMOTE_CONTROL_REC_OFF);
                 swApp.TrySearchSetInputFocus();
             }
         }
