@@ -72,6 +72,25 @@ namespace pelvovo.Tests
     }
 
     [Fact]
+    public void NightSwitchStateOfTheQueuesBoolObjectReachesTheGui()
+    {
+      RecordingPbxGui gui = new RecordingPbxGui();
+      Upper upper = (Upper)new PbxWrapperCreator().create(gui);
+      WqConfig sales = new WqConfig("wq1", "Sales", "Night", IBoolState.Auto, null, true);
+
+      new WqSetNightSwitchContext(upper, sales, WqSetNightSwitchContext.SetBoolState.QUERY_BOOL_OBJECT_STATE, null)
+        .AdminResult("<show><bool name='Sales-nightswitch' value='true'/></show>");
+      new WqSetNightSwitchContext(upper, new WqConfig("wq2", "Support", null, IBoolState.Auto, null, true), WqSetNightSwitchContext.SetBoolState.QUERY_BOOL_OBJECT_STATE, null)
+        .AdminResult("<show><bool name='Sales-nightswitch' value='true'/></show>");
+
+      Assert.Equal(2, gui.nightSwitchResults.Count);
+      Assert.Same(sales, gui.nightSwitchResults[0]);
+      Assert.True(sales.volatileBoolStateSpecified);
+      Assert.True(sales.volatileBoolState);
+      Assert.False(gui.nightSwitchResults[1].volatileBoolStateSpecified);
+    }
+
+    [Fact]
     public void LicenceReplyThatFailsTheCheckKeepsDemoMode()
     {
       RecordingPbxGui gui = new RecordingPbxGui();

@@ -10,6 +10,7 @@ namespace pelvovo.Tests
     public readonly List<string> notifications = new List<string>();
     public readonly List<ICall> addedCalls = new List<ICall>();
     public readonly List<ICall> removedCalls = new List<ICall>();
+    public readonly List<WqConfig> nightSwitchResults = new List<WqConfig>();
 
     public void GuiLogException(string info, Exception exc) { notifications.Add("exception " + info + ": " + exc.Message); }
     public void GuiLogWarning(string info, Exception exc) { notifications.Add("warning " + info); }
@@ -34,7 +35,7 @@ namespace pelvovo.Tests
     public void GuiVersionCompleted(string firmwarVersion, string gkID, string location, string serialNumber, int version) { }
     public void GuiPbxUserLocalNumCompleted(string result, object context) { }
     public void GuiUpdateLocationProxy(string url, string location, bool isNewProxy, bool soapExclude, string error, bool removed, bool isRoot) { }
-    public void GuiWqQueryNightSwitchResult(WqConfig wqConfig, object context) { }
+    public void GuiWqQueryNightSwitchResult(WqConfig wqConfig, object context) { nightSwitchResults.Add(wqConfig); }
     public void GuiUserDBUpdate(string ip, string location, IUser user, IUserDBUpdateAction action, IGroup[] oldGroups) { }
   }
 }

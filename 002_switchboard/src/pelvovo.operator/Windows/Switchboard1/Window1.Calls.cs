@@ -30,9 +30,8 @@ namespace switchboard
         private Hashtable prevTypeByConfId = new Hashtable();
         // dispatch events of calls that have no journal entry yet, by conf id
         private Hashtable pendingDispatchEvents = new Hashtable();
-        // the waiting queues (WaitingQueueControl, one a configured queue) and the search screen whose target the
-        // blind transfer takes come with their screens
         private List<WaitingQueueControl> waitingQueues = new List<WaitingQueueControl>();
+        // the search screen whose target the blind transfer takes comes with the search screens
         private ISwitchboardSearchHandler currentSearchHandler;
         private SwNotify_NewConfig swNotifyNewConfig;
         private bool isMuted;
@@ -229,6 +228,7 @@ namespace switchboard
             GuiNotifyScreens(IPbxNotify.ParkedCallsCountChanged, "0");
 
             journal.ReadEntriesFromFile();
+            CreateWaitingQueues();
         }
 
         private void SetCallCount(ISwitchboardCallHandler handler, int count)

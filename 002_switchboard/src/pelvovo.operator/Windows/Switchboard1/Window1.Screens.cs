@@ -5,7 +5,7 @@ using pelvovo.util;
 namespace switchboard
 {
     /// <summary>
-    /// The PBX wrapper's results for the screens (users, directory, locations, waiting queues). The screens
+    /// The PBX wrapper's results for the screens (users, directory, locations). The screens
     /// that receive them are joined into Window1 by their own issues; until then the results are traced.
     /// </summary>
     public partial class Window1
@@ -27,6 +27,5 @@ namespace switchboard
         public void GuiPbxUserPickupCompleted(int i, object context) { TraceForScreens("GuiPbxUserPickupCompleted", i); }
         public void GuiPbxUserLocalNumCompleted(string result, object context) { TraceForScreens("GuiPbxUserLocalNumCompleted", result); }
         public void GuiUpdateLocationProxy(string url, string location, bool isNewProxy, bool soapExclude, string error, bool removed, bool isRoot) { TraceForScreens("GuiUpdateLocationProxy", location); }
-        public void GuiWqQueryNightSwitchResult(WqConfig wqConfig, object context) { TraceForScreens("GuiWqQueryNightSwitchResult", wqConfig.wqName); }
     }
 }

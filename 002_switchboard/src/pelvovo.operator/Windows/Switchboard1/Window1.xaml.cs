@@ -265,6 +265,7 @@ namespace switchboard
                 isPolling = true;
                 pbx.PbxBeginPoll();
             }
+            InitializeWaitingQueueUsers();
             pbx.PbxVersionAsync();
             pbx.PbxLicenseAsync((pbx.ConfigGetValue("license") as string) ?? "");
 
