@@ -514,7 +514,7 @@ namespace switchboard
         {
             this.Email = email;
             this.Guid = _guid;
-            this.Department = swApp.pbx.UserGetDepartmentByRegex(_name, _disp, out _name, out _disp);
+            this.Department = swApp.pbx.UserGetDepartmentByRegex(_name, _disp, ref _name, ref _disp);
             this.Name = _name;
             this.Disp = _disp;
             if (!string.IsNullOrEmpty(_disp))
@@ -534,7 +534,7 @@ namespace switchboard
             this.Node = _node;
             this.Nodenum = _nodenum;
             this.HasPresenceActivity = _hasPresenceActivity;
-            this.PresenceActivity = _hasPresenceActivity ? _presenceActivity : IPresenceActivity.IPresenceActivity_unknown;
+            this.PresenceActivity = _hasPresenceActivity ? _presenceActivity : IPresenceActivity.unknown;
             this.PresenceNote = _presenceNote;
             this.UserType = _userType;
             this._hasCFU = false;
@@ -564,7 +564,7 @@ namespace switchboard
             {
                 return;
             }
-            this.Department = swApp.pbx.UserGetDepartmentByRegex(_name, _disp, out _name, out _disp);
+            this.Department = swApp.pbx.UserGetDepartmentByRegex(_name, _disp, ref _name, ref _disp);
             this.Email = email;
             this.Name = _name;
             this.Disp = _disp;
@@ -587,7 +587,7 @@ namespace switchboard
             this.SearchResDetailsSendMessageVisible = false;
 
             this.HasPresenceActivity = _hasPresenceActivity;
-            this.PresenceActivity = _hasPresenceActivity ? _presenceActivity : IPresenceActivity.IPresenceActivity_unknown;
+            this.PresenceActivity = _hasPresenceActivity ? _presenceActivity : IPresenceActivity.unknown;
             if (!IsNoteInEdit)
             {
                 this.PresenceNote = _presenceNote;
@@ -626,11 +626,11 @@ namespace switchboard
                 }
                 switch (d.type)
                 {
-                    case IDiversionType.Unconditional:
+                    case IDiversionType.CFU:
                         CFU = d.dest;
                         numCFU++;
                         break;
-                    case IDiversionType.NoReply:
+                    case IDiversionType.CFNR:
                         CFNR = d.dest;
                         numCFNR++ ;
                         break;

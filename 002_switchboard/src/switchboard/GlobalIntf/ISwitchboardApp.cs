@@ -16,11 +16,39 @@ namespace switchboard
     string emailDomain { get; }
     bool dirtyCfgWQ1 { get; set; }
     bool wqPickupAsRedirect { get; }
+    pelvovo.idx.SwUserIndex index { get; }
+    ISwitchboardSearchHandler currentSearchHandler { get; }
+    ISearchScreen currentSearchScreen { get; }
+    ISearchScreen lastActiveSearchScreen { get; set; }
+    int version { get; }
+    string location { get; }
+    bool exactSearch { get; set; }
+    bool nrOnlyDial { get; }
+    bool rightWriteCF { get; }
+    bool rightWritePresence { get; }
 
     void Add_SwNotify_NewConfig(SwNotify_NewConfig handler);
+    void Add_SwAppClosing(SwAppClosing handler);
     void TrySearchSetInputFocus();
     void GuiLogException(string info, Exception exc);
     void GuiNotify(IPbxNotify notification, string info);
+    void GuiLogWarning(string info, Exception exc);
+
+    Shortcuts.ActionType IsShortcut(System.Windows.Input.ModifierKeys modifiers, System.Windows.Input.Key key, bool keyDown);
+    Shortcuts.ActionType ProcessShortcut(object sender, System.Windows.Input.ModifierKeys modifiers, System.Windows.Input.Key key, bool keyDown);
+    string GetShortCutText(Shortcuts.ActionType action);
+
+    void ShowSearchScreen(ISearchScreen screen);
+    void RemoveSearchScreen(ISearchScreen screen);
+    void ClearCurrentSearchResults();
+    void RestoreExactSearch();
+    string FetchEmailAddress(string v10Email, string h323, string loc);
+    string DestNumberToMainUserLocation(string node, string nodenum, string number);
+    bool MainUserNodeEquals(string node);
+    bool ShallNumberOnlyDial(string number);
+    string DirectoryTryDialableNumberFromInternationalNumber(string number);
+    bool IsPrivacyCallFiltered(string h323);
+    MessageTemplateConfig ConfigSelectMessageTemplate();
 
     void CallRedirectOrPark(CallEntry entry, string guid, string cn, string e164, string h323);
     PhoneRecordingAssignment GetPhoneRecordingAssignment(ref string recording, ref string greeting);

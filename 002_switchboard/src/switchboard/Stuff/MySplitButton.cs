@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -23,6 +24,13 @@ namespace switchboard
       base.OnApplyTemplate();
       dropDown = GetTemplateChild("PART_DropDown") as ButtonBase;
       if (dropDown != null) dropDown.Click += DropDown_Click;
+    }
+
+    // the items of the drop-down part: menu items of the split button's context menu
+    public void SetDropDownItems(IEnumerable items)
+    {
+      if (ContextMenu == null) ContextMenu = new ContextMenu();
+      ContextMenu.ItemsSource = items;
     }
 
     private void DropDown_Click(object sender, RoutedEventArgs e)

@@ -927,7 +927,7 @@ namespace switchboard {
             if (entry == null) {
                 entry = viewModel.SearchResults.Entries[0];
             }
-            if (entry != null && IUserType.Location == entry.UserType) {
+            if (entry != null && IUserType.Loc == entry.UserType) {
                 LocationEntry lEntry = locations[entry.H323] as LocationEntry;
                 if (lEntry == null) {
                     lEntry = locations[entry.Name] as LocationEntry;
@@ -1122,7 +1122,7 @@ namespace switchboard {
                     if (lbitem.activity != srchitem.PresenceActivity) {
                         swApp.pbx.PbxSetPresenceAsync(srchitem.Loc, srchitem.Guid, lbitem.activity, srchitem.PresenceNote);
                     }
-                    if (IPresenceActivity.none == lbitem.activity) {
+                    if (IPresenceActivity.unknown == lbitem.activity) {
                         TryHideNote();
                     } else if (false == srchitem.HasNote) {
                         srchitem.IsNoteInEdit = true;
@@ -1314,7 +1314,7 @@ namespace switchboard {
                             email,
                             user.name, user.disp, user.state, user.alert, user.channel, user.e164,
                             user.h323, user.loc, user.node, user.nodenum, user.presence != null ? user.presence.hasPresenceActivity : false,
-                            user.presence != null && user.presence.hasPresenceActivity ? user.presence.presenceActivity : IPresenceActivity.none,
+                            user.presence != null && user.presence.hasPresenceActivity ? user.presence.presenceActivity : IPresenceActivity.unknown,
                             user.presence != null ? user.presence.status : null,
                             user.presence != null ? user.presence.note : null);
                     } else {
@@ -1334,7 +1334,7 @@ namespace switchboard {
                                     user.handle,
                                     user.name, user.disp, user.state, user.alert, user.channel, user.e164,
                                     user.h323, user.loc, user.node, user.nodenum, user.presence != null ? user.presence.hasPresenceActivity : false,
-                                    user.presence != null ? user.presence.presenceActivity : IPresenceActivity.none,
+                                    user.presence != null ? user.presence.presenceActivity : IPresenceActivity.unknown,
                                     user.presence != null ? user.presence.status : null,
                                     user.presence != null ? user.presence.note : null,
                                     user.usertype, user.groups);
@@ -1374,7 +1374,7 @@ namespace switchboard {
                             email,
                             user.name, user.disp, user.state, user.alert, user.channel, user.e164,
                             user.h323, user.loc, user.node, user.nodenum, user.presence != null ? user.presence.hasPresenceActivity : false,
-                            user.presence != null ? user.presence.presenceActivity : IPresenceActivity.none,
+                            user.presence != null ? user.presence.presenceActivity : IPresenceActivity.unknown,
                             user.presence != null ? user.presence.status : null,
                             user.presence != null ? user.presence.note : null);
 
@@ -1536,7 +1536,7 @@ namespace switchboard {
                     email,
                     user.name, user.disp, user.state, user.alert, user.channel, user.e164,
                     user.h323, user.loc, user.node, user.nodenum, user.presence != null ? user.presence.hasPresenceActivity : false,
-                    user.presence != null && user.presence.hasPresenceActivity ? user.presence.presenceActivity : IPresenceActivity.none,
+                    user.presence != null && user.presence.hasPresenceActivity ? user.presence.presenceActivity : IPresenceActivity.unknown,
                     user.presence != null ? user.presence.status : null,
                     user.presence != null ? user.presence.note : null);
 
@@ -1698,7 +1698,7 @@ namespace switchboard {
                     } else if (typeof(WQCallEntry) == dragDropData.data.GetType()) {
                         dropAllowed = true;
                     } else if (typeof(ActiveCallOutEntry) == dragDropData.data.GetType()) {
-                        if (entry != null && entry.CallState == IState.established) {
+                        if (entry != null && entry.CallState == (int)ICallState.CONNECT) {
                             dropAllowed = true;
                         }
                     }
@@ -1731,7 +1731,7 @@ namespace switchboard {
                     dropDisallowed = false;
                 } else if (typeof(ActiveCallOutEntry) == dragDropData.data.GetType()) {
                     CallEntry entry = dragDropData.data as CallEntry;
-                    if (entry != null && entry.CallState == IState.established) {
+                    if (entry != null && entry.CallState == (int)ICallState.CONNECT) {
                         dropDisallowed = false;
                     }
                 }
@@ -1916,7 +1916,7 @@ namespace switchboard {
                             u.handle,
                             u.name, u.disp, u.state, u.alert, u.channel, u.e164,
                             u.h323, u.loc, u.node, u.nodenum, u.presence != null ? u.presence.hasPresenceActivity : false,
-                            u.presence != null ? u.presence.presenceActivity : IPresenceActivity.none,
+                            u.presence != null ? u.presence.presenceActivity : IPresenceActivity.unknown,
                             u.presence != null ? u.presence.status : null,
                             u.presence != null ? u.presence.note : null,
                             u.usertype, u.groups);

@@ -32,5 +32,16 @@ namespace switchboard
     {
         public static readonly RoutedEvent MyEditableTextBlockModeEvent = EventManager.RegisterRoutedEvent("MyEditableTextBlockMode",
             RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MyEditableTextBlockEvents));
+
+        // attached in XAML by the screens that hold the text blocks (MyEditableTextBlockEvents.MyEditableTextBlockMode)
+        public static void AddMyEditableTextBlockModeHandler(DependencyObject d, RoutedEventHandler handler)
+        {
+            ((UIElement)d).AddHandler(MyEditableTextBlockModeEvent, handler);
+        }
+
+        public static void RemoveMyEditableTextBlockModeHandler(DependencyObject d, RoutedEventHandler handler)
+        {
+            ((UIElement)d).RemoveHandler(MyEditableTextBlockModeEvent, handler);
+        }
     }
 }

@@ -31,8 +31,6 @@ namespace switchboard
         // dispatch events of calls that have no journal entry yet, by conf id
         private Hashtable pendingDispatchEvents = new Hashtable();
         private List<WaitingQueueControl> waitingQueues = new List<WaitingQueueControl>();
-        // the search screen whose target the blind transfer takes comes with the search screens
-        private ISwitchboardSearchHandler currentSearchHandler;
         private SwNotify_NewConfig swNotifyNewConfig;
         private bool isMuted;
 
@@ -229,6 +227,7 @@ namespace switchboard
 
             journal.ReadEntriesFromFile();
             CreateWaitingQueues();
+            CreateSearchScreens();
         }
 
         private void SetCallCount(ISwitchboardCallHandler handler, int count)
@@ -263,22 +262,32 @@ namespace switchboard
             }
             journal.SetDefaultPersistenceInfo();
             journal.ReadPersistenceInfo(doc);
+            foreach (ISwitchboardSearchHandler search in new ISwitchboardSearchHandler[] { searchPbx, searchLdap })
+            {
+                search.SetDefaultPersistenceInfo();
+                search.ReadPersistenceInfo(doc);
+            }
         }
 
         private void WriteScreensGuiStates(XmlDocument doc, XmlNode guistates)
         {
             foreach (ISwitchboardPersistenceHandler handler in persistenceHandlers) handler.WritePersistenceInfo(doc, guistates);
             journal.WritePersistenceInfo(doc, guistates);
+            searchPbx.WritePersistenceInfo(doc, guistates);
+            searchLdap.WritePersistenceInfo(doc, guistates);
         }
 
         private void ResetScreensGuiStates()
         {
             foreach (ISwitchboardPersistenceHandler handler in persistenceHandlers) handler.SetDefaultPersistenceInfo();
             journal.SetDefaultPersistenceInfo();
+            searchPbx.SetDefaultPersistenceInfo();
+            searchLdap.SetDefaultPersistenceInfo();
         }
 
         private void RaiseNewConfig()
         {
+            ConfigureIndex();
             if (swNotifyNewConfig != null) swNotifyNewConfig();
         }
 
@@ -386,7 +395,11 @@ namespace switchboard
 
         public void GuiUserDBUpdate(string ip, string location, IUser user, IUserDBUpdateAction action, IGroup[] oldGroups)
         {
+            if (action == IUserDBUpdateAction.remove) _index.Remove(user);
+            else _index.AddOrUpdate(user);
             parkedCalls.GuiUserDBUpdate(ip, location, user, action, oldGroups);
+            searchPbx.GuiUserDBUpdate(ip, location, user, action, oldGroups);
+            searchLdap.GuiUserDBUpdate(ip, location, user, action, oldGroups);
         }
 
         private void GuiNotifyScreens(IPbxNotify notification, string info)
@@ -432,10 +445,24 @@ namespace switchboard
             return handle;
         }
 
+        // the n-th incoming call, or the selected one while it rings, is answered; else the search's target is called
         private void Connect(int index)
         {
-            int handle = (index > 0) ? inCalls.GetCallHandleByIndex(index) : inCalls.GetActiveCallHandle();
-            if (handle != 0) pbx.PbxAcceptAsync(handle);
+            ICallState state = ICallState.IDLE;
+            bool onHold = false;
+            int handle = (index > 0) ? inCalls.GetCallHandleByIndex(index) : inCalls.GetActiveCallHandle(ref state, ref onHold);
+            if (handle != 0 && (index > 0 || state < ICallState.CONNECT))
+            {
+                pbx.PbxAcceptAsync(handle);
+            }
+            else if (index == 0 && currentSearchHandler != null)
+            {
+                string guid = null, e164 = null, cn = null, h323 = null;
+                currentSearchHandler.SwSearchGetTargetForOutgoingCall(ref guid, ref e164, ref cn, ref h323);
+                if (e164 == null && cn == null && h323 == null) return;
+                pbx.PbxCallAsync(mainUser.handle, cn, e164, h323, false);
+                ClearCurrentSearchResults();
+            }
         }
 
         private void HoldRetrieve()
@@ -546,6 +573,8 @@ namespace switchboard
                 case Shortcuts.ActionType.ExplicitTransfer: ExplicitTransfer(); break;
                 case Shortcuts.ActionType.HoldRetrieveInOut:
                 case Shortcuts.ActionType.HoldRetrieveInOut_Alternative1: HoldRetrieve(); break;
+                case Shortcuts.ActionType.SendMessage: SendMessage(); break;
+                case Shortcuts.ActionType.ToggleSearchDest: ToggleSearch(); break;
                 default: return false;
             }
             return true;
@@ -580,6 +609,8 @@ namespace switchboard
             else if (e.Command == SwitchboardCommands.Mute) Mute();
             else if (e.Command == SwitchboardCommands.RecordCall) RecordCall();
             else if (e.Command == SwitchboardCommands.CallCompletion) outCalls.CallCompletionRequest();
+            else if (e.Command == SwitchboardCommands.SendMessage) SendMessage();
+            else if (e.Command == SwitchboardCommands.ToggleSearch) ToggleSearch();
         }
 
         private void Window1_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

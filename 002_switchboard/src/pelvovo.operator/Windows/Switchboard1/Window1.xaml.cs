@@ -27,8 +27,6 @@ namespace switchboard
         private WindowState windowStateBeforeFullScreen;
 
         internal bool demoExpired;
-        internal int version;
-        internal string location;
 
         public event SwAppClosing SwAppClosing;
 

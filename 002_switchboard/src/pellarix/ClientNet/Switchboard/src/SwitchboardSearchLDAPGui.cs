@@ -57,7 +57,7 @@ namespace switchboard {
       private void searchTextBox_PreviewKeyDown(object sender, KeyEventArgs e) {
          // check for shortcuts on down - some need to BubbleUP to be handled and not PreviewUP,
          // for example Pick-Up-Shortcuts need to go where KFF_5 is in ActiveCallControl
-         if (swApp.IsShortcut(Keyboard.Modifiers, e.Key,true) != ShortcutType.NoShortcut) {
+         if (swApp.IsShortcut(Keyboard.Modifiers, e.Key,true) != Shortcuts.ActionType.Unknown) {
             e.Handled = true;
             swApp.ProcessShortcut(sender,Keyboard.Modifiers, e.Key, true);
          }
@@ -66,7 +66,7 @@ namespace switchboard {
       private void searchTextBox_PreviewKeyUp(object sender, KeyEventArgs e) {
          // check for shortcuts on up - some need to BubbleUP to be handled and not PreviewDOWN,
          // for example Redirectmenu-Shortcut has to be handled by SearchLDAPControl directly
-         if (swApp.IsShortcut(Keyboard.Modifiers, e.Key,false) != ShortcutType.NoShortcut) {
+         if (swApp.IsShortcut(Keyboard.Modifiers, e.Key,false) != Shortcuts.ActionType.Unknown) {
             e.Handled = true;
          }
       }
@@ -366,7 +366,7 @@ namespace switchboard {
          }
          viewModel.progress.StopAnimation();
          viewModel.SetIsSearching(false);
-         if (resultCode == pelvovo.ldap.ILdapResponseCode.sizeLimitExceeded) {
+         if (resultCode == pelvovo.ldap.ILdapResponseCode.LDAP_RES_SIZELIMITEXCEEDED) {
             viewModel.SearchInfo = "More than " + querySizeLimit + " entries";
          }
          else {
@@ -464,7 +464,7 @@ namespace switchboard {
          try {
          string whichAttrString = e.Parameter as string;
          string data = null;
-         pelvovo.ldap.ILdapAttribute attrType = pelvovo.ldap.ILdapAttribute.unknown;
+         pelvovo.ldap.ILdapAttribute attrType = pelvovo.ldap.ILdapAttribute.UNKNOWN;
          e.Handled = true;
          if (whichAttrString != null) {
             SearchResultLdapEntry curSelItem = viewModel.SelectedItem as SearchResultLdapEntry;
@@ -607,7 +607,7 @@ namespace switchboard {
             else {
                pelvovo.ldap.ILdapAttribute nameType = ldapConfig.attrPool.GetAttributeTypeByName(ldapConfig.nameAttrs[0]);
                pelvovo.ldap.ILdapAttributeSemantic nameSemantic = ldapConfig.attrPool.GetAttributeSemanticByType(nameType);
-               if (nameSemantic != pelvovo.ldap.ILdapAttributeSemantic.text) {
+               if (nameSemantic != pelvovo.ldap.ILdapAttributeSemantic.MetaAsOneEqualityTerm) {
                   string dialNum = pelvovo.util.Util.DiallableNumber(input);
                   if (dialNum != null) {  // check if this is not a number only else go on...
                      viewModel.DialTargetPreview = dialNum;
@@ -617,7 +617,7 @@ namespace switchboard {
                   }
                }
                // normalize input 
-               if ((ILDAPSearchIndex)viewModel.SelectedLDAPSearchIndex == ILDAPSearchIndex.Fulltext) {
+               if ((ILDAPSearchIndex)viewModel.SelectedLDAPSearchIndex == ILDAPSearchIndex.FullText) {
                   filter = ldapConfig.Fulltext_FilterFromUserInput(input, ref joinOperator);
                   viewModel.FilterPreviewVisiblity = Visibility.Collapsed;
                   viewModel.ClearFilterTermsPreview();
@@ -660,7 +660,7 @@ namespace switchboard {
             if (pelvovo.ldap.ILdapUtil.LooksLikeLDAPFilter(input)) {
                filter = input;
             }else{
-               if ((ILDAPSearchIndex)viewModel.SelectedLDAPSearchIndex == ILDAPSearchIndex.Fulltext) {
+               if ((ILDAPSearchIndex)viewModel.SelectedLDAPSearchIndex == ILDAPSearchIndex.FullText) {
                   filter = pelvovo.ldap.ILdapUtil.MakeFilterTerm(attrType,input,true);
                   string[] searchAttributes = new string[]{attrType.ToString()};
                   normalizedInput = input;
@@ -879,7 +879,7 @@ namespace switchboard {
                || typeof(ParkedCallEntry) == ddd.data.GetType()) {
                drop = true;
             }
-            else if (typeof(ActiveCallOutEntry) == ddd.data.GetType() && callEntry != null && callEntry.CallState == pelvovo.pbx.CallState.RingingInbound) {
+            else if (typeof(ActiveCallOutEntry) == ddd.data.GetType() && callEntry != null && callEntry.CallState == (int)pelvovo.pbx.ICallState.ALERT) {
                drop = true;
             }
             if (drop) {
@@ -907,7 +907,7 @@ namespace switchboard {
              }
              else if (typeof(ActiveCallOutEntry) == ddd.data.GetType()) {
                 CallEntry callEntry = ddd.data as CallEntry;
-                if (callEntry != null && callEntry.CallState == pelvovo.pbx.CallState.RingingInbound) {
+                if (callEntry != null && callEntry.CallState == (int)pelvovo.pbx.ICallState.ALERT) {
                    is_droppable = true;
                 }
              }
