@@ -767,14 +767,14 @@ namespace switchboard
       bool  groupChange  = false;
       switch (action)
       {
-      case IUserDBUpdateAction.removed:
+      case IUserDBUpdateAction.remove:
         {
           bfeControl.viewModel.bfEntry.Removed = true;
         }
         break;
 
-      case IUserDBUpdateAction.added:
-      case IUserDBUpdateAction.modified:
+      case IUserDBUpdateAction.add:
+      case IUserDBUpdateAction.update:
         {
           if (bfeControl == null)
           {
@@ -791,7 +791,7 @@ namespace switchboard
             }
             
             // for users, groups are reported along with an add/modify action
-            if (action == IUserDBUpdateAction.added)
+            if (action == IUserDBUpdateAction.add)
             {
               groupChange = true;
             }
@@ -801,7 +801,7 @@ namespace switchboard
         }
         break;
       
-      case IUserDBUpdateAction.groupChanged:
+      case IUserDBUpdateAction.groupsHaveChanged:
         {
           groupChange = true;
         }
@@ -844,12 +844,12 @@ namespace switchboard
           {
             switch (diversion.type)
             {            
-            case IDiversionType.permanent:
+            case IDiversionType.CFU:
               cfuNum++;
               bfEntry.cfu = diversion.dest;
               break;
 
-            case IDiversionType.busy:
+            case IDiversionType.CFB:
               cfnrNum++;
               bfEntry.cfnr = diversion.dest;
               break;
@@ -890,8 +890,7 @@ namespace switchboard
     {
       switch (notification)
       {
-      case IPbxNotify.destroyed:
-      case IPbxNotify.disconnected:
+      case IPbxNotify.SessionLost:
       {
         MarkAllAsRemoved ();
       }
@@ -1053,7 +1052,7 @@ namespace switchboard
           return;
         }
         
-        if (entries == null  ||  entries.Count <= 0)
+        if (this.entries == null  ||  this.entries.Count <= 0)
         {
           return;
         }

@@ -60,7 +60,7 @@ namespace switchboard
         {
             this.guid = guid;
             this.location = location;
-            this.PresenceActivity = pelvovo.pbx.IPresenceActivity.Unknown;
+            this.PresenceActivity = pelvovo.pbx.IPresenceActivity.unknown;
         }
 
         public BFEntry(pelvovo.pbx.IUser user, string proxyLocation)
@@ -76,7 +76,7 @@ namespace switchboard
             this.guid = guid;
             this.location = location;
             this.Name = name;
-            this.PresenceActivity = pelvovo.pbx.IPresenceActivity.Unknown;
+            this.PresenceActivity = pelvovo.pbx.IPresenceActivity.unknown;
             this.Removed = true;
             this.SetToolTip();
             this.SetDisplay();
@@ -120,7 +120,7 @@ namespace switchboard
             this.Alert = user.alert;
             this.State = user.state;
             this.HasPresenceActivity = user.presence.hasPresenceActivity;
-            this.PresenceActivity = user.presence.hasPresenceActivity ? user.presence.presenceActivity : pelvovo.pbx.IPresenceActivity.Unknown;
+            this.PresenceActivity = user.presence.hasPresenceActivity ? user.presence.presenceActivity : pelvovo.pbx.IPresenceActivity.unknown;
             this.PresenceNote = user.presence.note;
             if (this._hasPresenceActivity)
             {
@@ -198,7 +198,7 @@ namespace switchboard
 
         internal void ProxyLost()
         {
-            this.PresenceActivity = pelvovo.pbx.IPresenceActivity.Unknown;
+            this.PresenceActivity = pelvovo.pbx.IPresenceActivity.unknown;
             this.State = 0;
             this.Alert = 0;
             this.Channel = 0;

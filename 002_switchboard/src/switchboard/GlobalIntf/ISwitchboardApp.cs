@@ -26,13 +26,18 @@ namespace switchboard
     bool nrOnlyDial { get; }
     bool rightWriteCF { get; }
     bool rightWritePresence { get; }
+    BusyFields busyFields { get; }
+    bool blfNoUpdates { get; }
+    bool blfHideFromMainMenu { get; set; }
 
     void Add_SwNotify_NewConfig(SwNotify_NewConfig handler);
     void Add_SwAppClosing(SwAppClosing handler);
+    void Add_SwNotify_CommonAppInfo(SwNotify_CommonAppInfo handler);
     void TrySearchSetInputFocus();
     void GuiLogException(string info, Exception exc);
     void GuiNotify(IPbxNotify notification, string info);
     void GuiLogWarning(string info, Exception exc);
+    void GuiClearWarningStatus();
 
     Shortcuts.ActionType IsShortcut(System.Windows.Input.ModifierKeys modifiers, System.Windows.Input.Key key, bool keyDown);
     Shortcuts.ActionType ProcessShortcut(object sender, System.Windows.Input.ModifierKeys modifiers, System.Windows.Input.Key key, bool keyDown);

@@ -1,5 +1,6 @@
 // Namespaces that files of the switchboard import without using a type of them (Options_*.cs, SoftKeyControl.cs:
-// pelvovo.json; WaitingQueueControl: pelvovo.Com, pelvovo.LdapHelper); declared so that the imports resolve.
+// pelvovo.json; WaitingQueueControl: pelvovo.Com, pelvovo.LdapHelper; the busy lamp field's layout and
+// BFQueryDiversionContextInfo: pelvovo.appwebsocket); declared so that the imports resolve.
 namespace pelvovo.json
 {
 }
@@ -9,5 +10,9 @@ namespace pelvovo.Com
 }
 
 namespace pelvovo.LdapHelper
+{
+}
+
+namespace pelvovo.appwebsocket
 {
 }

@@ -400,6 +400,7 @@ namespace switchboard
             parkedCalls.GuiUserDBUpdate(ip, location, user, action, oldGroups);
             searchPbx.GuiUserDBUpdate(ip, location, user, action, oldGroups);
             searchLdap.GuiUserDBUpdate(ip, location, user, action, oldGroups);
+            if (_busyFields != null) _busyFields.GuiUserDBUpdate(ip, location, user, action, oldGroups);
         }
 
         private void GuiNotifyScreens(IPbxNotify notification, string info)
@@ -454,6 +455,8 @@ namespace switchboard
             if (handle != 0 && (index > 0 || state < ICallState.CONNECT))
             {
                 pbx.PbxAcceptAsync(handle);
+                // the busy lamp field in the search area gives way to the search, as its option says
+                if (_currentSearchScreen == ISearchScreen.BusyField && _busyFields != null && _busyFields.OnAcceptSwitchToSearchScreen) RemoveSearchScreen(ISearchScreen.BusyField);
             }
             else if (index == 0 && currentSearchHandler != null)
             {
@@ -575,6 +578,7 @@ namespace switchboard
                 case Shortcuts.ActionType.HoldRetrieveInOut_Alternative1: HoldRetrieve(); break;
                 case Shortcuts.ActionType.SendMessage: SendMessage(); break;
                 case Shortcuts.ActionType.ToggleSearchDest: ToggleSearch(); break;
+                case Shortcuts.ActionType.ToggleToBLF: BusyField_Executed(); break;
                 default: return false;
             }
             return true;
@@ -611,6 +615,8 @@ namespace switchboard
             else if (e.Command == SwitchboardCommands.CallCompletion) outCalls.CallCompletionRequest();
             else if (e.Command == SwitchboardCommands.SendMessage) SendMessage();
             else if (e.Command == SwitchboardCommands.ToggleSearch) ToggleSearch();
+            else if (e.Command == SwitchboardCommands.BusyField) BusyField_Executed();
+            else if (e.Command == SwitchboardCommands.ToggleBFTab) ToggleBFTab_Executed();
         }
 
         private void Window1_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -55,6 +55,7 @@ namespace switchboard
             _currentSearchScreen = screen;
             searchPbx.Visibility = (screen == ISearchScreen.PbxSearch) ? Visibility.Visible : Visibility.Collapsed;
             searchLdap.Visibility = (screen == ISearchScreen.LdapSearch) ? Visibility.Visible : Visibility.Collapsed;
+            bfInAppMainControl.Visibility = (screen == ISearchScreen.BusyField) ? Visibility.Visible : Visibility.Collapsed;
             if (currentSearchHandler != null) currentSearchHandler.SwVisibilityChanged();
             TrySearchSetInputFocus();
         }
@@ -155,6 +156,7 @@ namespace switchboard
             searchLdap = new SearchLdapControl();
             searchArea.Children.Add(searchPbx);
             searchArea.Children.Add(searchLdap);
+            bfInAppMainControl.Visibility = Visibility.Collapsed;
             ShowSearchScreen(ISearchScreen.PbxSearch);
         }
 
@@ -191,6 +193,7 @@ namespace switchboard
         public void GuiAsyncGetCallsResult(object context, ICall[] calls)
         {
             if (context is SearchPbxGetCallsContextInfo) searchPbx.GuiAsyncGetCallsResult(context, calls);
+            else if (context is BFGetCallsContextInfo && _busyFields != null) _busyFields.GuiAsyncGetCallsResult(context, calls);
         }
 
         public void GuiAsyncQueryDiversionResult(object context, IDiversion[] diversions, string gi, string description)
@@ -200,7 +203,8 @@ namespace switchboard
 
         public void GuiDirectoryReverseLookupForNumberResult(object context, string display)
         {
-            searchPbx.GuiDirectoryReverseLookupForNumberResult(context, display);
+            if (context is BFDirectoryLookupContextInfo && _busyFields != null) _busyFields.GuiDirectoryReverseLookupForNumberResult(context, display);
+            else searchPbx.GuiDirectoryReverseLookupForNumberResult(context, display);
         }
 
         public void GuiDirectoryReverseLookupForNumberResult(object context, object ldap, object ldapContext, object ldapConfig)
@@ -216,6 +220,7 @@ namespace switchboard
         public void GuiUpdateLocationProxy(string url, string location, bool isNewProxy, bool soapExclude, string error, bool removed, bool isRoot)
         {
             searchPbx.GuiUpdateLocationProxy(url, location, isNewProxy, soapExclude, error, removed, isRoot);
+            if (_busyFields != null) _busyFields.GuiUpdateLocationProxy(url, location, isNewProxy, soapExclude, error, removed, isRoot);
         }
 
         #endregion

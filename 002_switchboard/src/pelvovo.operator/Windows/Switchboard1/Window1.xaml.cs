@@ -264,6 +264,7 @@ namespace switchboard
                 pbx.PbxBeginPoll();
             }
             InitializeWaitingQueueUsers();
+            CreateBusyFields();
             pbx.PbxVersionAsync();
             pbx.PbxLicenseAsync((pbx.ConfigGetValue("license") as string) ?? "");
 
@@ -285,6 +286,7 @@ namespace switchboard
 
         public void GuiNotify(IPbxNotify notification, string info)
         {
+            if (_busyFields != null) _busyFields.GuiNotify(notification, info);
             switch (notification)
             {
                 case IPbxNotify.SessionLost:

@@ -40,9 +40,9 @@ namespace switchboard
 
             bfControl.SetTabsViewModel(viewModel);
 
-            userTypes.Add(IUserType.User, IUserType.User);
-            userTypes.Add(IUserType.Workspace, IUserType.Workspace);
-            userTypes.Add(IUserType.Call, IUserType.Call);
+            userTypes.Add(IUserType.Ep, IUserType.Ep);
+            userTypes.Add(IUserType.None, IUserType.None);
+            userTypes.Add(IUserType.Waiting, IUserType.Waiting);
         }
 
         internal bool CanAdd()
