@@ -16,5 +16,16 @@ namespace switchboard
         {
             messagesConfigViewModel = this.DataContext as MessagesConfigViewModel;
         }
+
+        private void AddButton_Click(object sender, RoutedEventArgs e)
+        {
+            messagesConfigViewModel.AddEntry(new pelvovo.pbx.MessageTemplateConfig());
+        }
+
+        private void RemoveButton_Click(object sender, RoutedEventArgs e)
+        {
+            MessageTemplateEntry entry = listViewTemplates.SelectedItem as MessageTemplateEntry;
+            if (entry != null) messagesConfigViewModel.MessageEntries.Remove(entry);
+        }
     }
 }

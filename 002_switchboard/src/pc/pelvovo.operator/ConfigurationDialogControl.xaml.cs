@@ -367,7 +367,7 @@ namespace switchboard
 				var wqConfig = wqsConfig != null ? wqsConfig[0] : null;
 				if (wqConfig != null && !string.IsNullOrEmpty(wqConfig.wqName))
 				{
-					viewModel.WQ1Model.CurrentBoolState = DllState.Query;
+					viewModel.WQ1Model.CurrentBoolState = 0;
 					this.swApp.pbx.WqQueryNightSwitchAsync(wqConfig.wqName, false, null);
 				}
 			}

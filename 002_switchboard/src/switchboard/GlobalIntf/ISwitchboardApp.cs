@@ -23,9 +23,13 @@ namespace switchboard
     int version { get; }
     string location { get; }
     bool exactSearch { get; set; }
-    bool nrOnlyDial { get; }
-    bool rightWriteCF { get; }
-    bool rightWritePresence { get; }
+    bool nrOnlyDial { get; set; }
+    bool rightWriteCF { get; set; }
+    bool rightWritePresence { get; set; }
+    bool traceOn { get; set; }
+    bool autoFocusOnCall { get; set; }
+    bool blfDeactivate { get; set; }
+    string IpAddress { get; }
     BusyFields busyFields { get; }
     bool blfNoUpdates { get; }
     bool blfHideFromMainMenu { get; set; }
@@ -38,6 +42,7 @@ namespace switchboard
     void GuiNotify(IPbxNotify notification, string info);
     void GuiLogWarning(string info, Exception exc);
     void GuiClearWarningStatus();
+    void GuiStatusText(string text);
 
     Shortcuts.ActionType IsShortcut(System.Windows.Input.ModifierKeys modifiers, System.Windows.Input.Key key, bool keyDown);
     Shortcuts.ActionType ProcessShortcut(object sender, System.Windows.Input.ModifierKeys modifiers, System.Windows.Input.Key key, bool keyDown);
@@ -54,6 +59,7 @@ namespace switchboard
     string DirectoryTryDialableNumberFromInternationalNumber(string number);
     bool IsPrivacyCallFiltered(string h323);
     MessageTemplateConfig ConfigSelectMessageTemplate();
+    MessageTemplateConfig[] ConfigGetMessageTemplates();
 
     void CallRedirectOrPark(CallEntry entry, string guid, string cn, string e164, string h323);
     PhoneRecordingAssignment GetPhoneRecordingAssignment(ref string recording, ref string greeting);

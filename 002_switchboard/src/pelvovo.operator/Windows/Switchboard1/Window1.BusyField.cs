@@ -17,7 +17,7 @@ namespace switchboard
         public BusyFields busyFields { get { return _busyFields; } }
 
         // blf-deactivate: the lamps are not updated
-        public bool blfNoUpdates { get { return ConfigBool("blf-deactivate"); } }
+        public bool blfNoUpdates { get { return _blfDeactivate; } }
 
         // the busy lamp field is at the main window's left: its toolbar button is not needed
         public bool blfHideFromMainMenu

@@ -553,6 +553,11 @@ namespace switchboard
         /// </summary>
         internal bool ProcessShortcut(Shortcuts.ActionType action)
         {
+            if (action == Shortcuts.ActionType.Help)
+            {
+                ToggleHelp();
+                return true;
+            }
             if (pbx == null || mainUser == null) return false;
 
             switch (action)

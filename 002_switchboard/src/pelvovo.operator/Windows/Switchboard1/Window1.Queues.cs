@@ -48,6 +48,7 @@ namespace switchboard
             {
                 if (wqConfig.wqName == wq.wqUser) wq.SwitchboardQueryNightSwitchResult(wqConfig, context);
             }
+            if (_currentScreen == ISwitchboardScreen.Configuration) configDialog.GuiWqQueryNightSwitchResult(wqConfig, context);
         }
     }
 }

@@ -27,9 +27,9 @@ namespace switchboard
         public int version { get; private set; }
         public string location { get; private set; }
         public bool exactSearch { get { return _exactSearch; } set { _exactSearch = value; } }
-        public bool nrOnlyDial { get { return ConfigBool("nr-only-dial"); } }
-        public bool rightWriteCF { get { return ConfigBool("right-write-cf"); } }
-        public bool rightWritePresence { get { return ConfigBool("right-write-presence"); } }
+        public bool nrOnlyDial { get; set; }
+        public bool rightWriteCF { get; set; }
+        public bool rightWritePresence { get; set; }
 
         // the search screen shown in the search area
         public ISwitchboardSearchHandler currentSearchHandler

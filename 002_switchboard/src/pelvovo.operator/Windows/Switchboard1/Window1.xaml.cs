@@ -47,13 +47,20 @@ namespace switchboard
             fullScreenButton.ToolTip = ResMan.GetString("strTipButtonFullScreen");
             fullScreenEndButton.ToolTip = ResMan.GetString("strTipButtonFullScreenEnd");
             encryptionKey.ToolTip = ResMan.GetString("strTipEncryptionIsActive");
+            minimizeTrayButton.ToolTip = ResMan.GetString("strTipButtonMinimizeTray");
+            menuFile.Header = ResMan.GetString("strMenuHdrFile");
+            menuConfiguration.Header = ResMan.GetString("strMenuHdrConfiguration");
+            menuSave.Header = ResMan.GetString("strMenuHdrSave");
+            menuHelp.Header = ResMan.GetString("strMenuHdrWikiHelp");
+            menuExit.Header = ResMan.GetString("strMenuHdrExit");
+            configLoginHeader.Text = ResMan.GetString("strHeaderConfigPassword");
+            helpControl.DataContext = helpViewModel;
         }
 
         #region ISwitchboardApp
 
         public IPbxWrapper pbx { get { return _pbx; } }
         public ISwAppUser mainUser { get { return _mainUser; } }
-        public ISwitchboardScreen currentScreen { get { return ISwitchboardScreen.Main; } }
         public IAppLayout appLayout { get { return IAppLayout.None; } }
 
         public void GuiStatusText(string text)
@@ -107,10 +114,10 @@ namespace switchboard
             _pbx = new PbxWrapperCreator().create(this);
             pbx.ConfigReadFromFile();
             CreateCallScreens();
+            CreateTray();
             ReadGuiStates();
             RaiseNewConfig();
-            Tracer.traceToBuf = ConfigBool("trace");
-            alarmControl.SetTraceButtonVisibility();
+            ReadConfigMembers();
             alarmControl.startUpErrorsConsidered = true;
             if (ConfigBool("full-screen-startup") && viewModel.ButtonFullScreenEndVisibility != Visibility.Visible) ToggleFullScreen();
 
@@ -123,6 +130,7 @@ namespace switchboard
             {
                 WriteGuiStates();
                 journal.WriteEntriesToFile();
+                trayIcon.Dispose();
                 if (SwAppClosing != null) SwAppClosing();
                 sessionReconnect.Stop();
                 if (pbx != null) pbx.PbxShutdown();
@@ -161,10 +169,10 @@ namespace switchboard
             if (viewModel.ButtonFullScreenEndVisibility == Visibility.Visible) ToggleFullScreen();
         }
 
-        private bool ConfigBool(string name)
+        private bool ConfigBool(string name, bool defaultValue = false)
         {
             bool value;
-            return bool.TryParse(pbx.ConfigGetValue(name) as string, out value) && value;
+            return bool.TryParse(pbx.ConfigGetValue(name) as string, out value) ? value : defaultValue;
         }
 
         #endregion
@@ -265,6 +273,7 @@ namespace switchboard
             }
             InitializeWaitingQueueUsers();
             CreateBusyFields();
+            CreateSoftKeys(user);
             pbx.PbxVersionAsync();
             pbx.PbxLicenseAsync((pbx.ConfigGetValue("license") as string) ?? "");
 

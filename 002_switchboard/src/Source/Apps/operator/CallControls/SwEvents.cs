@@ -5,8 +5,8 @@ using pelvovo.pbx;
 namespace switchboard
 {
     /// <summary>
-    /// What a ringing incoming call does to the main window: a minimized window is restored, and with
-    /// autofocus-oncall the window comes to the front with the keyboard focus on the incoming calls.
+    /// What a ringing incoming call does to the main window: with the window in the tray the call is shown at the
+    /// tray icon; with autofocus-oncall the window comes to the front with the keyboard focus on the incoming calls.
     /// </summary>
     internal static class SwEvents
     {
@@ -17,19 +17,16 @@ namespace switchboard
 
         internal static void RaiseMinimizeCallEvent(ISwitchboardApp swApp, object sender, CallEntry entry)
         {
-            Window window = swApp as Window;
-            if (window != null && IsRinging(entry) && window.WindowState == WindowState.Minimized)
-            {
-                window.WindowState = WindowState.Normal;
-            }
+            Window1 window = swApp as Window1;
+            if (window != null && IsRinging(entry)) window.ShowCallInTray(entry);
         }
 
         internal static void RaiseAutoFocusCallEvent(ISwitchboardApp swApp, object sender, CallEntry entry)
         {
             Window window = swApp as Window;
-            bool autoFocus;
-            if (window == null || !IsRinging(entry) || !bool.TryParse(swApp.pbx.ConfigGetValue("autofocus-oncall") as string, out autoFocus) || !autoFocus) return;
+            if (window == null || !IsRinging(entry) || !swApp.autoFocusOnCall) return;
 
+            if (window.WindowState == WindowState.Minimized) window.WindowState = WindowState.Normal;
             window.Activate();
             UIElement screen = sender as UIElement;
             if (screen != null) screen.Focus();
