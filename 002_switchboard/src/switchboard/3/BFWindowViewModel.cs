@@ -87,7 +87,7 @@ namespace switchboard
             return bfe != null && vm != null && tt != null && vm.Entry == bfe;
         }
 
-        public void Clear()
+        public virtual void Clear()
         {
             bfe = null;
             vm = null;
@@ -98,27 +98,20 @@ namespace switchboard
     /// <summary>
     /// The name of a caller of a lamp's call asked for (DirectoryReverseLookupForNumber), for the call of confID in the tooltip.
     /// </summary>
-    public class BFDirectoryLookupContextInfo
+    public class BFDirectoryLookupContextInfo : BFGetCallsContextInfo
     {
         public string confID;
-        public BFEntry bfe;
-        public BFEntryToolTipViewModel vm;
-        public ToolTip tt;
 
         public BFDirectoryLookupContextInfo(string confID, BFEntry bfe, BFEntryToolTipViewModel vm, ToolTip tt)
+            : base(bfe, vm, tt)
         {
             this.confID = confID;
-            this.bfe = bfe;
-            this.vm = vm;
-            this.tt = tt;
         }
 
-        public void Clear()
+        public override void Clear()
         {
             confID = null;
-            bfe = null;
-            vm = null;
-            tt = null;
+            base.Clear();
         }
     }
 }

@@ -249,6 +249,7 @@ namespace switchboard
         {
             parkedCalls.Stop();
             xferCalls.Stop();
+            SetCallCount(xferCalls, 0);
             foreach (WaitingQueueControl wq in waitingQueues) wq.Stop();
             prevTypeByConfId.Clear();
         }
@@ -591,7 +592,9 @@ namespace switchboard
 
         private void Window1_PreviewKeyDown(object sender, KeyEventArgs e)
         {
+            // the keys are the call's on the main screen; F1 everywhere
             Shortcuts.ActionType action = shortcuts.TestKeyInput(Keyboard.Modifiers, e.Key);
+            if (_currentScreen != ISwitchboardScreen.Main && action != Shortcuts.ActionType.Help) return;
             if (action != Shortcuts.ActionType.Unknown && !(e.OriginalSource is TextBox) && ProcessShortcut(action))
             {
                 if (Tracer.traceToBuf) Tracer.WriteLine("Shortcut: {0}", action);

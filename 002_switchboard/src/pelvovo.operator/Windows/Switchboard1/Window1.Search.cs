@@ -156,7 +156,6 @@ namespace switchboard
             searchLdap = new SearchLdapControl();
             searchArea.Children.Add(searchPbx);
             searchArea.Children.Add(searchLdap);
-            bfInAppMainControl.Visibility = Visibility.Collapsed;
             ShowSearchScreen(ISearchScreen.PbxSearch);
         }
 

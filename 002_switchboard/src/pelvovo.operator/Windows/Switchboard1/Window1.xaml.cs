@@ -113,11 +113,11 @@ namespace switchboard
         {
             _pbx = new PbxWrapperCreator().create(this);
             pbx.ConfigReadFromFile();
+            ReadConfigMembers();
             CreateCallScreens();
             CreateTray();
             ReadGuiStates();
             RaiseNewConfig();
-            ReadConfigMembers();
             alarmControl.startUpErrorsConsidered = true;
             if (ConfigBool("full-screen-startup") && viewModel.ButtonFullScreenEndVisibility != Visibility.Visible) ToggleFullScreen();
 
