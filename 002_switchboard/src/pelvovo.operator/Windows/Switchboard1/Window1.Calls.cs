@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -284,6 +285,17 @@ namespace switchboard
             journal.SetDefaultPersistenceInfo();
             searchPbx.SetDefaultPersistenceInfo();
             searchLdap.SetDefaultPersistenceInfo();
+        }
+
+        // the calls of the lists and the PBX wrapper's statistics go into the trace that is confirmed
+        private void WriteSupportContext()
+        {
+            if (!Tracer.traceToBuf || pbx == null) return;
+            foreach (ISwitchboardCallHandler handler in new ISwitchboardCallHandler[] { inCalls, outCalls, parkedCalls, xferCalls }.Concat(waitingQueues))
+            {
+                Tracer.WriteLine(handler.SwitchboardGetSupportContext());
+            }
+            Tracer.WriteLine(pbx.GetSupportStatistics());
         }
 
         private void RaiseNewConfig()

@@ -219,6 +219,7 @@ namespace switchboard
 
         private void ConfirmTrace_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            WriteSupportContext();
             Tracer.ConfirmTraceToShell(ResMan.GetString("strButtonConfirmTrace"));
         }
 
