@@ -164,7 +164,7 @@ namespace pelvovo.idx
         public string GetStats()
         {
             string stats = string.Format("ft-index: users={0} words={1}", users.Count, words.Values.Sum(w => w.Length));
-            if (Tracer.traceToBuf) Tracer.WriteLine(stats);
+            if (Tracer.traceToBuf) Tracer.WriteLine("{0}", stats);
             return stats;
         }
     }

@@ -293,9 +293,9 @@ namespace switchboard
             if (!Tracer.traceToBuf || pbx == null) return;
             foreach (ISwitchboardCallHandler handler in new ISwitchboardCallHandler[] { inCalls, outCalls, parkedCalls, xferCalls }.Concat(waitingQueues))
             {
-                Tracer.WriteLine(handler.SwitchboardGetSupportContext());
+                Tracer.WriteLine("{0}", handler.SwitchboardGetSupportContext());
             }
-            Tracer.WriteLine(pbx.GetSupportStatistics());
+            Tracer.WriteLine("{0}", pbx.GetSupportStatistics());
         }
 
         private void RaiseNewConfig()
