@@ -490,6 +490,7 @@ namespace switchboard
         {
             viewModel.ContentView = WaitingQueueControlViewModel.ContentViews.WQ;
             SetToggleViewButtonVisibility();
+            if (user_handle > 0 && wqConfig != null) NightSwitchTimerStart();
         }
 
         void PbxPickup(WQCallEntry entry)

@@ -80,7 +80,7 @@ namespace switchboard
 				swApp.pbx.ConfigSetValue("blf-deactivate", viewModel.BLFDeactivateChecked.ToString());
 				swApp.pbx.ConfigSetValue("right-write-cf", viewModel.RightCFWriteChecked.ToString());
 				swApp.pbx.ConfigSetValue("right-write-presence", viewModel.RightPresenceWriteChecked.ToString());
-				swApp.pbx.ConfigSetValue("ft-rem-diacritics", viewModel.FtRemoveDiacriticsChecked);
+				swApp.pbx.ConfigSetValue("ft-rem-diacritics", viewModel.FtRemoveDiacriticsChecked.ToString());
 				swApp.pbx.ConfigSetValue("nr-only-dial", viewModel.NumberOnlyDialChecked.ToString());
 				swApp.pbx.ConfigSetValue("speedy-call-deletion", viewModel.SpeedyCallDeleteChecked.ToString());
 				int size = 0;

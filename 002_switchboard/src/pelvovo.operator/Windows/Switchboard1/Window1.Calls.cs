@@ -43,8 +43,7 @@ namespace switchboard
         {
             get
             {
-                IUser user = (pbx != null && mainUser != null) ? pbx.get_user_by_handle(mainUser.handle) : null;
-                return (user != null) ? user.v10Domain : null;
+                return (mainUser != null && mainUserRecord != null) ? mainUserRecord.v10Domain : null;
             }
         }
 

@@ -14,7 +14,7 @@ namespace switchboard
     public partial class Window1
     {
         // the settings that change the PBX session: a new session starts when the dialog changes one of them
-        private static readonly string[] sessionSettings = { "url", "standby-url", "account", "password", "user", "hwid", "query_user", "dyn-pbx" };
+        private static readonly string[] sessionSettings = { "url", "standby-url", "account", "password", "user", "hwid", "query_user", "dyn-pbx", "no-master-search", "config-master" };
 
         private ISwitchboardScreen _currentScreen = ISwitchboardScreen.Main;
         private CommonHelpViewModel helpViewModel = new CommonHelpViewModel();
@@ -70,7 +70,10 @@ namespace switchboard
             configLogin.Visibility = (screen == ISwitchboardScreen.ConfigurationLogin) ? Visibility.Visible : Visibility.Collapsed;
             configDialog.Visibility = (screen == ISwitchboardScreen.Configuration) ? Visibility.Visible : Visibility.Collapsed;
             helpViewModel.VisibilityHelp = (screen == ISwitchboardScreen.Help) ? Visibility.Visible : Visibility.Collapsed;
-            if (screen == ISwitchboardScreen.Main) TrySearchSetInputFocus();
+            if (screen != ISwitchboardScreen.Main) return;
+            TrySearchSetInputFocus();
+            // reconnecting stops while the configuration screens are shown (SessionReconnect.ReconnectCountDown)
+            if (!sessionReconnect.isReconnecting) sessionReconnect.Start();
         }
 
         private void ToggleHelp()
@@ -112,6 +115,8 @@ namespace switchboard
         {
             ShowScreen(ISwitchboardScreen.Main);
             RaiseNewConfig();
+            // the queue's night-switch settings reach the PBX as after login
+            if (dirtyCfgWQ1) foreach (WaitingQueueControl wq in waitingQueues) wq.Reconfig();
             if (!sessionSettings.Select(name => pbx.ConfigGetValue(name) as string).SequenceEqual(sessionSettingsBeforeDialog))
             {
                 sessionReconnect.Stop();
@@ -174,7 +179,8 @@ namespace switchboard
             if (user == null || user.groups == null) return;
             foreach (IGroup group in user.groups)
             {
-                softKeys.Items.Add(new MySoftKeyJoinGroupViewModel { Group = group.name, State = group.active ? SoftKeyState.Active : SoftKeyState.Idle });
+                // a group of the operator's record is one it is a member of (JoinLeaveGroupContext: Leave removes it)
+                softKeys.Items.Add(new MySoftKeyJoinGroupViewModel { Group = group.name, State = SoftKeyState.Active });
             }
         }
 

@@ -4,27 +4,24 @@ using pelvovo.util;
 namespace switchboard
 {
     /// <summary>
-    /// The waiting queues: a WaitingQueueControl in the waiting area for each queue of swconfig.xml (wqs),
+    /// The waiting queue: a WaitingQueueControl in the waiting area for the first queue of swconfig.xml (wqs),
     /// whose PBX user is initialised after the operator and whose calls and night-switch state go to it.
+    /// The queue code is written for one queue (configList[0], dirtyCfgWQ1, the dialog's wqs[0]).
     /// </summary>
     public partial class Window1
     {
         private void CreateWaitingQueues()
         {
             WqConfig[] wqs = pbx.ConfigGetWqConfig();
-            if (wqs == null) return;
+            WqConfig wqConfig = (wqs != null && wqs.Length > 0) ? wqs[0] : null;
+            if (wqConfig == null || string.IsNullOrEmpty(wqConfig.wqName)) return;
 
-            foreach (WqConfig wqConfig in wqs)
-            {
-                if (wqConfig == null || string.IsNullOrEmpty(wqConfig.wqName)) continue;
-
-                // the persistence name starts with the queue index (wq1-...), which the queue reads back
-                WaitingQueueControl wq = new WaitingQueueControl(wqConfig.wqIndex + "-" + wqConfig.wqName, wqConfig.wqName);
-                wq.tabText = string.Format(ResMan.GetString("formatStrTabLabelWQCalls"), wqConfig.wqName);
-                waitingArea.Children.Add(wq);
-                waitingQueues.Add(wq);
-                persistenceHandlers.Add(wq);
-            }
+            // the persistence name starts with the queue index (wq1-...), which the queue reads back
+            WaitingQueueControl wq = new WaitingQueueControl(wqConfig.wqIndex + "-" + wqConfig.wqName, wqConfig.wqName);
+            wq.tabText = string.Format(ResMan.GetString("formatStrTabLabelWQCalls"), wqConfig.wqName);
+            waitingArea.Children.Add(wq);
+            waitingQueues.Add(wq);
+            persistenceHandlers.Add(wq);
         }
 
         // after the operator: the queues' users, each with the context that brings the result back to its queue

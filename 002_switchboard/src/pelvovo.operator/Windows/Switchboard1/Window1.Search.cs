@@ -159,11 +159,11 @@ namespace switchboard
             ShowSearchScreen(ISearchScreen.PbxSearch);
         }
 
-        // the index follows the new config: diacritics and equality terminator
+        // the index follows the new config: diacritics and equality terminator (unset: ",", as the configuration dialog shows it)
         private void ConfigureIndex()
         {
             string terminator = pbx.ConfigGetValue("ft-term-eq-char") as string;
-            _index.Configure(ConfigBool("ft-rem-diacritics"), string.IsNullOrEmpty(terminator) ? '\0' : terminator[0]);
+            _index.Configure(ConfigBool("ft-rem-diacritics"), string.IsNullOrEmpty(terminator) ? ',' : terminator[0]);
         }
 
         // the incoming call's caller gets the message, shown in the PBX search's send-message dialog of the selected user
@@ -180,8 +180,8 @@ namespace switchboard
 
         #region IPbxGui: users and directory
 
-        public void GuiAddUser(IUser user) { _index.AddOrUpdate(user); }
-        public void GuiUpdateUser(IUser user) { _index.AddOrUpdate(user); }
+        public void GuiAddUser(IUser user) { _index.AddOrUpdate(user); MainUserUpdate(user); }
+        public void GuiUpdateUser(IUser user) { _index.AddOrUpdate(user); MainUserUpdate(user); }
         public void GuiRemoveUser(IUser user) { _index.Remove(user); }
 
         public void GuiAsyncFindUserResult(object context, IUser user, IDiversion[] divs, int total, int curZIndex)

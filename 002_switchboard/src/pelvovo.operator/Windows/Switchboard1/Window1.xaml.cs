@@ -21,6 +21,7 @@ namespace switchboard
         private Shortcuts shortcuts;
         private IPbxWrapper _pbx;
         private ISwAppUser _mainUser;
+        private IUser mainUserRecord;
         private bool isPolling;
         private bool sessionWasConnected;
         private WindowStyle windowStyleBeforeFullScreen;
@@ -119,7 +120,8 @@ namespace switchboard
             ReadGuiStates();
             RaiseNewConfig();
             alarmControl.startUpErrorsConsidered = true;
-            if (ConfigBool("full-screen-startup") && viewModel.ButtonFullScreenEndVisibility != Visibility.Visible) ToggleFullScreen();
+            // the same timer as the saved full screen (ReadPersistenceInfo): full screen is entered once
+            if (ConfigBool("full-screen-startup")) viewModel.FullscrTimerStart();
 
             StartSession();
         }
@@ -130,7 +132,7 @@ namespace switchboard
             {
                 WriteGuiStates();
                 journal.WriteEntriesToFile();
-                trayIcon.Dispose();
+                if (trayIcon != null) trayIcon.Dispose();
                 if (SwAppClosing != null) SwAppClosing();
                 sessionReconnect.Stop();
                 if (pbx != null) pbx.PbxShutdown();
@@ -285,6 +287,18 @@ namespace switchboard
             alarmControl.StatusClear();
         }
 
+        // the operator's full record comes as any user's (UserInitialize knows its name only): numbers, node and, once, the soft keys of its groups
+        private void MainUserUpdate(IUser user)
+        {
+            SwUser main = _mainUser as SwUser;
+            if (main == null || user.name != main.cn) return;
+            main.e164 = user.e164;
+            main.h323 = user.h323;
+            main.node = user.node;
+            mainUserRecord = user;
+            if (softKeys.Items.Count == 0) CreateSoftKeys(user);
+        }
+
         public void GuiVersionCompleted(string firmwarVersion, string gkID, string location, string serialNumber, int version)
         {
             this.version = version;
@@ -305,6 +319,8 @@ namespace switchboard
                 case IPbxNotify.DemoExpired:
                     demoExpired = true;
                     sessionReconnect.Stop();
+                    pbx.PbxShutdown();
+                    sessionOMeter.SessionState = SessionOMeterControl.State.Disconnected;
                     alarmControl.GuiLogWarning(info, null);
                     break;
                 case IPbxNotify.Limiter:
