@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using pelvovo.ldap;
 using pelvovo.pbx;
 using pelvovo.pbx.com.pelvovo.www;
+using pelvovo.util;
 using switchboard;
 using Xunit;
 
@@ -126,6 +127,16 @@ namespace pelvovo.Tests
       master.JournalUpdateEntry(new SearchResultLdapEntry("Alice Example", 0));
       Assert.Equal("Alice Example", master.EntryDisplay);
       Assert.Equal("Alice Example", master.NameDisplay);
+    }
+
+    [Fact]
+    public void MailAboutACallIsEncodedOnce()
+    {
+      // the journal menu's parameter is split at ';': its parts come encoded, and the mailto query takes them as they are
+      string subject = Util.UrlEncodeSparse("Call; from 0711");
+      Assert.Equal("Call%3B%20from%200711", subject);
+      Assert.Equal("?subject=Call%3B%20from%200711&body=a%0Ab", Util.QueryStringForMail(subject, Util.UrlEncodeSparse("a\nb")));
+      Assert.Equal("", Util.QueryStringForMail(null, ""));
     }
 
     // an LDAP response of one entry, as ILdap hands it to the reverse lookup's receiver

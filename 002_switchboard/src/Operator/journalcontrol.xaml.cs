@@ -153,6 +153,7 @@ namespace switchboard
 							foreach (CallDispatchEvent cde in entry.dispatchEvents.Values)
 							{
 								JournalEntry ze = new JournalEntry(this.viewModel, JournalEntry.JournalEntryType.EventEntry, null, null, 0, cde.e164, cde.h323, null, null, cde.e.ToString(), 0, false, false, DateTime.Now, TimeSpan.Zero);
+								ze.guidTargetUser = cde.guidUser;
 								masterJournalEntry.AddSubEntry(ze);
 							}
 						}
@@ -928,6 +929,8 @@ namespace switchboard
 
 		internal void Process_Set_toggleButton_(bool isChecked)
 		{
+			// a state read before the grip is loaded is applied by gripBorder_Loaded
+			if (gripBorder == null) return;
 			if (isChecked)
 			{
 				Process_toggleButton_Checked();

@@ -204,7 +204,7 @@ namespace switchboard
         {
             if (reference == null) return null;
 
-            Point pt = (e != null) ? e.GetPosition(reference) : (currentDragEvent != null ? currentDragEvent.GetPosition(reference) : Mouse.GetPosition(reference));
+            Point pt = (e != null) ? e.GetPosition(reference) : (isDragging && currentDragEvent != null ? currentDragEvent.GetPosition(reference) : Mouse.GetPosition(reference));
             HitTestResult hit = VisualTreeHelper.HitTest(reference, pt);
             for (DependencyObject d = (hit != null) ? hit.VisualHit : null; d != null; d = VisualTreeHelper.GetParent(d))
             {

@@ -354,6 +354,17 @@ namespace switchboard
 						}
 					}
 					break;
+
+				case IPbxNotify.OperatorCallClear:
+
+					// # guid=<confId>: the operator hangs up, no redial-list pop
+					string confId = info != null && info.StartsWith("guid=") ? info.Replace("guid=", "") : null;
+					foreach (ActiveCallOutEntry entry in this.viewModel.Calls) {
+						if (confId != null && entry.confID == confId) {
+							entry.isDiscOperatorTriggered = true;
+						}
+					}
+					break;
 			}
 		}
 

@@ -408,6 +408,8 @@ namespace switchboard {
         #endregion
         private void popupActivities_Loaded(object sender, RoutedEventArgs e) {
             activityPopup = sender as Popup;
+            // a popup's child is loaded only when the popup opens: the list is taken from the popup
+            listBoxActivitiesSelection_Loaded(activityPopup.Child, e);
         }
         private void listBoxActivitiesSelection_Loaded(object sender, RoutedEventArgs e) {
             lbActivities = sender as ListBox;

@@ -173,7 +173,7 @@ namespace switchboard
             this.isInEditMode = this.textBox != null && this.textBox.Visibility == Visibility.Visible;
             if (enterEditMode != this.isInEditMode)
             {
-                SendModeEvent(this.isInEditMode ? MyEditableTextBlockModeChangedArgs.MyEditableTextBlockMode.EnterEdit : MyEditableTextBlockModeChangedArgs.MyEditableTextBlockMode.LeaveEdit);
+                SendModeEvent(this.isInEditMode ? MyEditableTextBlockModeChangedArgs.MyEditableTextBlockMode.Editing : MyEditableTextBlockModeChangedArgs.MyEditableTextBlockMode.NonEditing);
             }
             if (this.isInEditMode)
             {

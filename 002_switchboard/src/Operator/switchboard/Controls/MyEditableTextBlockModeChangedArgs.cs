@@ -7,7 +7,7 @@ namespace switchboard
     /// </summary>
     public class MyEditableTextBlockModeChangedArgs : RoutedEventArgs
     {
-        public enum MyEditableTextBlockMode { EnterPressed, Editing, NonEditing, EnterEdit, LeaveEdit }
+        public enum MyEditableTextBlockMode { EnterPressed, Editing, NonEditing }
 
         public string name;
         public MyEditableTextBlockMode modeEvent;

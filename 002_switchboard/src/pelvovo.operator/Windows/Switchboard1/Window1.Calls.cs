@@ -183,9 +183,10 @@ namespace switchboard
         {
             if (entry == null) return false;
 
-            title = ResMan.GetString("strEmailSubjectDefault");
+            // encoded here: the journal menu's parameter that carries them is split at ';'
+            title = Util.UrlEncodeSparse(ResMan.GetString("strEmailSubjectDefault"));
             e164CallBack = entry.E164;
-            body = string.Format("{0}\n{1}\n{2}", entry.TimeStamp, entry.EntryDisplay, entry.E164H323Display);
+            body = Util.UrlEncodeSparse(string.Format("{0}\n{1}\n{2}", entry.TimeStamp, entry.EntryDisplay, entry.E164H323Display));
             return true;
         }
 
@@ -420,6 +421,7 @@ namespace switchboard
             switch (notification)
             {
                 case IPbxNotify.CallClearForUnknownHandle:
+                case IPbxNotify.OperatorCallClear:
                     outCalls.GuiNotify(notification, info);
                     break;
                 case IPbxNotify.ParkedCallsCountChanged:

@@ -166,7 +166,7 @@ namespace switchboard
             _index.Configure(ConfigBool("ft-rem-diacritics"), string.IsNullOrEmpty(terminator) ? ',' : terminator[0]);
         }
 
-        // the incoming call's caller gets the message, shown in the PBX search's send-message dialog of the selected user
+        // the selected PBX search result gets a message about the incoming call, whose number is the callback
         private void SendMessage()
         {
             string e164 = null, info = null;

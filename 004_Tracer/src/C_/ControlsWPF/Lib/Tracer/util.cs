@@ -121,12 +121,13 @@ namespace pelvovo.util
       return encoded.ToString();
     }
 
-    /// <returns>Returns "?subject=...&amp;body=..." for a mailto URI, leaving out empty parts.</returns>
+    /// <returns>Returns "?subject=...&amp;body=..." for a mailto URI, leaving out empty parts; the parts come encoded
+    /// (UrlEncodeSparse) as the menu's parameter that carries them was built.</returns>
     public static string QueryStringForMail(string subject, string body)
     {
       string query = null;
-      if (!string.IsNullOrEmpty(subject)) query = "subject=" + UrlEncodeSparse(subject);
-      if (!string.IsNullOrEmpty(body)) query = (query != null ? query + "&" : "") + "body=" + UrlEncodeSparse(body);
+      if (!string.IsNullOrEmpty(subject)) query = "subject=" + subject;
+      if (!string.IsNullOrEmpty(body)) query = (query != null ? query + "&" : "") + "body=" + body;
       return query != null ? "?" + query : "";
     }
 
