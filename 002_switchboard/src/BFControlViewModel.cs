@@ -28,11 +28,18 @@ namespace switchboard
             set { _eraseButtonToolTip = value; NotifyPropertyChanged("EraseButtonToolTip"); }
         }
 
-        // labels, shortcuts and tab names may be edited
+        // labels, shortcuts and tab names may be edited: the labels bind it, the shortcuts and the tab names get it (BFTabs)
         public bool TextAllowEdit
         {
             get { return _textAllowEdit; }
-            set { _textAllowEdit = value; NotifyPropertyChanged("TextAllowEdit"); }
+            set
+            {
+                _textAllowEdit = value;
+                NotifyPropertyChanged("TextAllowEdit");
+                if (parent.bfTabs == null) return;
+                parent.bfTabs.viewModel.TextAllowEdit = value;
+                parent.bfTabs.ToggleTextLockableEntries();
+            }
         }
 
         // the options menu: whether accepting a call brings the search back in place of the busy lamp field

@@ -604,9 +604,12 @@ namespace switchboard
 						{
 						BFGetCallsContextInfo contextInfo = new BFGetCallsContextInfo( bfe, vm, tt );
 						swApp.pbx.PbxGetCallsAsync( contextInfo, bfe.Name, bfe.location );
+						return;
 						}
 					}
 				}
+			// no request: no calls of an earlier hover are shown
+			vm.ClearCalls();
 			}
 		#endregion
 		}

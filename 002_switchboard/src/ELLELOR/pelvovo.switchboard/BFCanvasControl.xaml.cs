@@ -2138,7 +2138,7 @@ namespace switchboard
 
     internal void Call_BFEntry (BFEntry bfEntry, string param)
     {
-      if (swApp != null  &&  swApp.pbx != null)
+      if (swApp != null  &&  swApp.pbx != null  &&  swApp.mainUser != null)
       {
         bool  noCF  = param != null  &&  param.Contains ("PARAM-CallNoCF");
 

@@ -57,6 +57,12 @@ namespace switchboard
             get { return _entry; }
         }
 
+        // the user's name, location, state and call forwarding, above the calls
+        public object EntryToolTip
+        {
+            get { return (_entry != null) ? _entry.GetToolTip() : null; }
+        }
+
         public CallsResultEntries Calls
         {
             get { return _calls; }
@@ -68,6 +74,7 @@ namespace switchboard
             if (entry != _entry) ClearCalls();
             _entry = entry;
             Notify("Entry");
+            Notify("EntryToolTip");
         }
 
         public void ClearCalls()

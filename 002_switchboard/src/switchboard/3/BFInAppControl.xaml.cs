@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 
 namespace switchboard
 {
@@ -16,6 +18,13 @@ namespace switchboard
 
             viewModel = new BFWindowViewModel();
             DataContext = viewModel;
+        }
+
+        // the splitter sets the column's width over the style's binding: the width goes to WidthCol1, which the style shows again
+        private void GridSplitter_DragCompleted(object sender, DragCompletedEventArgs e)
+        {
+            viewModel.WidthCol1 = column1.ActualWidth.ToString(CultureInfo.InvariantCulture);
+            column1.ClearValue(ColumnDefinition.WidthProperty);
         }
     }
 }

@@ -6,7 +6,7 @@ using pelvovo.util;
 namespace switchboard
 {
     /// <summary>
-    /// The busy lamp field: BusyFields, created when the operator is logged in, shown in its own window, in the
+    /// The busy lamp field: BusyFields, created when the window loads, shown in its own window, in the
     /// search area (bfInAppMainControl) or at the left of the main window (bfInAppLeftControl).
     /// </summary>
     public partial class Window1
@@ -38,8 +38,6 @@ namespace switchboard
 
         private void CreateBusyFields()
         {
-            if (_busyFields != null) return;
-
             _busyFields = new BusyFields();
             persistenceHandlers.Add(_busyFields);
             try

@@ -118,6 +118,8 @@ namespace switchboard
             CreateCallScreens();
             CreateTray();
             ReadGuiStates();
+            // before the session: the query user's first poll reports every user to the lamps
+            CreateBusyFields();
             RaiseNewConfig();
             alarmControl.startUpErrorsConsidered = true;
             // the same timer as the saved full screen (ReadPersistenceInfo): full screen is entered once
@@ -275,7 +277,6 @@ namespace switchboard
                 pbx.PbxBeginPoll();
             }
             InitializeWaitingQueueUsers();
-            CreateBusyFields();
             CreateSoftKeys(user);
             pbx.PbxVersionAsync();
             pbx.PbxLicenseAsync((pbx.ConfigGetValue("license") as string) ?? "");
