@@ -43,7 +43,7 @@ namespace switchboard
         {
             get
             {
-                return (mainUser != null && mainUserRecord != null) ? mainUserRecord.v10Domain : null;
+                return (mainUserRecord != null) ? mainUserRecord.v10Domain : null;
             }
         }
 

@@ -115,13 +115,13 @@ namespace switchboard
         {
             ShowScreen(ISwitchboardScreen.Main);
             RaiseNewConfig();
-            // the queue's night-switch settings reach the PBX as after login
-            if (dirtyCfgWQ1) foreach (WaitingQueueControl wq in waitingQueues) wq.Reconfig();
             if (!sessionSettings.Select(name => pbx.ConfigGetValue(name) as string).SequenceEqual(sessionSettingsBeforeDialog))
             {
                 sessionReconnect.Stop();
                 RestartSession();
             }
+            // the queue's night-switch settings reach the PBX as after login (a new session's login sends them)
+            else if (dirtyCfgWQ1) foreach (WaitingQueueControl wq in waitingQueues) wq.Reconfig();
         }
 
         private void ConfigDialog_CancelButtonClick(object sender, RoutedEventArgs e)

@@ -79,6 +79,7 @@ namespace switchboard
             isPolling = false;
             sessionWasConnected = false;
             _mainUser = null;
+            mainUserRecord = null;
 
             string url = pbx.ConfigGetValue("url") as string;
             viewModel.EncryptionKeyVisibility = (url != null && url.StartsWith("https:", StringComparison.OrdinalIgnoreCase)) ? Visibility.Visible : Visibility.Collapsed;
