@@ -415,6 +415,12 @@ namespace pelvovo.ldap
                 }
                 ldap.Attributes.Append(a);
             }
+            if (detailAttrs != null)
+            {
+                a = doc.CreateAttribute("detailattrs");
+                a.Value = String.Join(",", detailAttrs);
+                ldap.Attributes.Append(a);
+            }
             if (numberAttrs != null)
             {
                 a = doc.CreateAttribute("numberattrs");
@@ -463,6 +469,12 @@ namespace pelvovo.ldap
             {
                 a = doc.CreateAttribute("dl-itp");
                 a.Value = dlITP;
+                ldap.Attributes.Append(a);
+            }
+            if (dlSubscribers != null)
+            {
+                a = doc.CreateAttribute("dl-subscribers");
+                a.Value = dlSubscribers;
                 ldap.Attributes.Append(a);
             }
 
@@ -871,7 +883,7 @@ namespace pelvovo.ldap
         {
             if(numberAttrs != null)
             {
-                if(numberAttrsType == null)
+                if(numberAttrsType == null || numberAttrsType.Length != numberAttrs.Length)
                 {
                     numberAttrsType = new ILdapAttribute[numberAttrs.Length];
                 }
