@@ -67,6 +67,9 @@ namespace pelvovo.Tests
 
       Assert.Equal("(&(|(sn=Mei*)(givenName=Mei*)(company=*Mei*))(|(sn=Ha*)(givenName=Ha*)(company=*Ha*)))",
         cfg.Fulltext_FilterFromUserInput("Mei Ha", ref separator));
+
+      Assert.True(ILdapUtil.LooksLikeLDAPFilter("(&(sn=Mei*)(givenName=Ha*))"));
+      Assert.False(ILdapUtil.LooksLikeLDAPFilter("Mei Ha"));
     }
 
     [Fact]

@@ -212,9 +212,10 @@ namespace pelvovo.ldap
 
         private void llSearchReqCallback(IAsyncResult result)
         {
+            LdapProxy owner = parent;
             try
             {
-                if (isClosing || (null == parent))
+                if (isClosing || (null == owner))
                 {
                     return;
                 }
@@ -230,8 +231,8 @@ namespace pelvovo.ldap
                 }
 
                 SearchResponse resp = ldapConn.EndSendRequest(result) as SearchResponse;
-                SendOrPostCallback cb = new SendOrPostCallback(parent.WorkerResponseCallback);
-                parent.parent.dispatcherUpper.Post(cb, new LdapWorkerResponse(resp, responseToken, reqTimeMS));
+                SendOrPostCallback cb = new SendOrPostCallback(owner.WorkerResponseCallback);
+                owner.parent.dispatcherUpper.Post(cb, new LdapWorkerResponse(resp, responseToken, reqTimeMS));
             }
             catch (Exception exc)
             {
@@ -240,8 +241,10 @@ namespace pelvovo.ldap
                 if (null != dirOpExcInfo)
                     info += dirOpExcInfo;
                 Tracer.WriteLine(info);
-                SendOrPostCallback cb = new SendOrPostCallback(parent.WorkerResponseException);
-                parent.parent.dispatcherUpper.Post(cb, exc);
+                if (null == owner)
+                    return;
+                SendOrPostCallback cb = new SendOrPostCallback(owner.WorkerResponseException);
+                owner.parent.dispatcherUpper.Post(cb, exc);
             }
         }
 
@@ -405,7 +408,7 @@ namespace pelvovo.ldap
                         equaltSigns++;
                     }
                 }
-                return (opened == closed) && (equaltSigns == opened);
+                return (opened == closed) && (equaltSigns > 0);
             }
             return false;
         }
