@@ -142,7 +142,7 @@ namespace switchboard
 
         internal ulong GetSelRectLines(ulong lineHeight)
         {
-            double height = Math.Abs(selBorder.Height - Canvas.GetTop(selBorder));
+            double height = Math.Abs(selBorder.Height);
             return (ulong)(height / lineHeight);
         }
     }
