@@ -514,6 +514,7 @@ namespace switchboard
         {
             this.Email = email;
             this.Guid = _guid;
+            this.Handle = _handle;
             this.Department = swApp.pbx.UserGetDepartmentByRegex(_name, _disp, ref _name, ref _disp);
             this.Name = _name;
             this.Disp = _disp;
