@@ -316,7 +316,7 @@ namespace switchboard
 			hideCalls = null;
 			string val = swApp.pbx.ConfigGetValue("hide-out-calls") as string;
 			if (val != null) {
-				hideCalls = val.Replace(" ", "").Split(',');
+				hideCalls = val.Replace(" ", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 			}
 
 			swApp.GetPhoneRecordingAssignment(ref hideRecordingCall, ref hideGreetingCall);
