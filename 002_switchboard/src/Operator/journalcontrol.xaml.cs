@@ -11,6 +11,7 @@ using pelvovo.pbx;
 using pelvovo.util;
 using pelvovo.ldap;
 using System.Xml;
+using System.Globalization;
 
 namespace switchboard
 {
@@ -689,7 +690,11 @@ namespace switchboard
 				}
 				else if ("TimeStamp".Equals(attr.Name))
 				{
-					entry.TimeStamp = DateTime.Parse(attr.Value);
+					DateTime ts;
+					if (DateTime.TryParse(attr.Value, out ts) || DateTime.TryParse(attr.Value, CultureInfo.InvariantCulture, DateTimeStyles.None, out ts))
+					{
+						entry.TimeStamp = ts;
+					}
 				}
 				else if ("Duration".Equals(attr.Name))
 				{
@@ -1089,6 +1094,7 @@ namespace switchboard
 			if (myEntry != null)
 			{
 				this.viewModel.masterCalls.Remove(myEntry);
+				IsDirty = true;
 			}
 
 			e.Handled = true;
@@ -1355,7 +1361,7 @@ namespace switchboard
 
 					if (call || call_no_cf) // place the call
 					{
-						if (e164 != null || h323 != null)
+						if ((e164 != null || h323 != null) && swApp.mainUser != null)
 						{
 							swApp.pbx.PbxCallAsync(swApp.mainUser.handle, null, e164, h323, call_no_cf);
 						}
