@@ -176,7 +176,7 @@ namespace switchboard
 
             entry.Set_HasJournalInfo(swApp.journalList);
 
-            if (entry.CallState == 5 &&
+            if (entry.CallState == 5 && wqConfig != null &&
                 wqConfig.showConnectedCalls == false)
                 viewModel.HideWQCall(entry);
         }
@@ -209,7 +209,7 @@ namespace switchboard
 
             if (Tracer.traceToBuf)
                 entry.Trace(viewModel.Calls.GetCallCount("wq:upd"));
-            if (entry.CallState == 5 &&
+            if (entry.CallState == 5 && wqConfig != null &&
                 wqConfig.showConnectedCalls == false)
                 viewModel.HideWQCall(entry);
         }
