@@ -45,7 +45,7 @@ namespace switchboard
                 {
                     if (excludes.ContainsKey(bfo.IBFObject_GetGuid()))
                     {
-                        return;
+                        continue;
                     }
                 }
                 list.Add(bfo);
@@ -60,7 +60,7 @@ namespace switchboard
                 {
                     if (excludes.ContainsKey(bfo.IBFObject_GetGuid()))
                     {
-                        return;
+                        continue;
                     }
                 }
 
