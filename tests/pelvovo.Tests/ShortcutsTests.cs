@@ -20,6 +20,8 @@ namespace pelvovo.Tests
 
       shortcuts.SetShortcut(Shortcuts.ActionType.Help, ModifierKeys.None, Key.Return);
       Assert.Equal(Shortcuts.ActionType.Help, shortcuts.TestKeyInput(ModifierKeys.None, Key.Return));
+      Assert.Equal(Shortcuts.ActionType.Unknown, shortcuts.TestKeyInput(ModifierKeys.None, Key.F1));
+      Assert.Null(shortcuts.GetShortCutText(Shortcuts.ActionType.Connect));
     }
   }
 }

@@ -54,6 +54,15 @@ namespace switchboard {
 
 			Shortcut s = new Shortcut(type, modifiers, key);
 
+			Shortcut old = shortCutsByAction[type] as Shortcut;
+			if (old != null) {
+				shortCuts.Remove(old.modifiers.ToString() + old.key.ToString());
+			}
+			Shortcut taken = shortCuts[k] as Shortcut;
+			if (taken != null) {
+				shortCutsByAction.Remove(taken.type);
+			}
+
 			shortCuts.Remove(k);
 			shortCuts.Add(k, s);
 
