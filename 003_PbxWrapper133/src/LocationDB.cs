@@ -190,6 +190,8 @@ namespace pelvovo.pbx
 				return;
 
 			proxEntry = GetOrAddProxy(url, null, false, false);
+			if ( proxEntry == null )
+				return;
 			proxEntry.location = location;
 
 			lock ( locations )
@@ -235,7 +237,7 @@ namespace pelvovo.pbx
 			{
 				if ( locations != null 
 					&& !string.IsNullOrEmpty(proxy.location)
-					&& locations.Contains(proxy.location))
+					&& locations[proxy.location] == (object) proxy)
 				{
 					locations.Remove(proxy.location);
 				}
