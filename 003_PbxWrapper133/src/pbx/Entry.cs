@@ -293,11 +293,11 @@ namespace pelvovo.pbx
         if (active)
         { // add
           usersByGuid.Add(sUser.guid, sUser);
-          if (!usersByCN.Contains(sUser.name))
+          if (null != sUser.name && !usersByCN.Contains(sUser.name))
             usersByCN.Add(sUser.name, sUser);
-          if (!usersByH323.Contains(sUser.h323))
+          if (null != sUser.h323 && !usersByH323.Contains(sUser.h323))
             usersByH323.Add(sUser.h323, sUser);
-          if (!usersByE164.Contains(sUser.e164))
+          if (null != sUser.e164 && !usersByE164.Contains(sUser.e164))
             usersByE164.Add(sUser.e164, sUser);
         }
       }
@@ -313,7 +313,8 @@ namespace pelvovo.pbx
           if (0 <= index)
           {
             usersByCN.RemoveAt(index);
-            usersByCN.Add(sUser.name, sUser); // can not fail because we just deleted the entry
+            if (null != sUser.name && !usersByCN.Contains(sUser.name))
+              usersByCN.Add(sUser.name, sUser); // skipped if empty or held by another member
           }
         }
         if (!String.IsNullOrEmpty(oldH323))
@@ -322,7 +323,8 @@ namespace pelvovo.pbx
           if (0 <= index)
           {
             usersByH323.RemoveAt(index);
-            usersByH323.Add(sUser.h323, sUser); // can not fail because we just deleted the entry
+            if (null != sUser.h323 && !usersByH323.Contains(sUser.h323))
+              usersByH323.Add(sUser.h323, sUser); // skipped if empty or held by another member
           }
         }
         if (!String.IsNullOrEmpty(oldE164))
@@ -331,7 +333,8 @@ namespace pelvovo.pbx
           if (0 <= index)
           {
             usersByE164.RemoveAt(index);
-            usersByE164.Add(sUser.e164, sUser); // can not fail because we just deleted the entry
+            if (null != sUser.e164 && !usersByE164.Contains(sUser.e164))
+              usersByE164.Add(sUser.e164, sUser); // skipped if empty or held by another member
           }
         }
       }
@@ -579,6 +582,9 @@ namespace pelvovo.pbx
       // get user and update/add/remove
       bool haveGroupsChanged;
       UserDBEntry sUser = AddOrUpdateUserInfo(ui, ref oldCN, ref oldH323, ref oldE164, out haveGroupsChanged);
+      if (null == sUser)
+        return;
+      if (null != ui.groups)
       foreach (pelvovo.pbx.com.pelvovo.www.Group g in ui.groups)
       {
         // get group
@@ -739,7 +745,7 @@ namespace pelvovo.pbx
       {
         DictionaryEntry entry = (DictionaryEntry) ie.Current;
         UserDBEntry u = entry.Value as UserDBEntry;
-        cNIndexList.Add(u.name, u); // sort by CN
+        cNIndexList.Add((u.name ?? String.Empty) + " " + u.guid, u); // sort by CN, guid keeps keys unique
       }
 
       ie = cNIndexList.GetEnumerator();
