@@ -72,6 +72,15 @@ namespace pelvovo.Tests
     }
 
     [Fact]
+    public void RedialHeadIsTheNumberDialledLast()
+    {
+      RedialList redial = new RedialList();
+      redial.Add(null, "10", null);
+      redial.Add(null, "11", null);
+      Assert.Equal("11", redial.GetHead().e164);
+    }
+
+    [Fact]
     public void NightSwitchStateOfTheQueuesBoolObjectReachesTheGui()
     {
       RecordingPbxGui gui = new RecordingPbxGui();

@@ -804,7 +804,7 @@ namespace pelvovo.pbx
       {
         return null;
       }
-      return this.queue.Peek();
+      return this.queue.ToArray()[this.queue.Count - 1];
     }
   }
 
