@@ -57,12 +57,14 @@ namespace pelvovo.Tests
       Upper upper = (Upper)new PbxWrapperCreator().create(gui);
       UserList users = new UserList();
       users.form = gui;
-      UserInfo alice = new UserInfo { cn = "Alice", guid = "g-a", active = true, e164 = "10", type = "ep", groups = new pelvovo.pbx.com.pelvovo.www.Group[0] };
+      UserInfo alice = new UserInfo { cn = "Alice", guid = "g-a", active = true, e164 = "10", type = "ep", groups = new[] { new pelvovo.pbx.com.pelvovo.www.Group { group = "Ops" } } };
 
       users.UserHandler(alice, upper);
       alice.e164 = "11";
+      alice.groups[0].active = true;
       users.UserHandler(alice, upper);
       Assert.Equal("11", users.get_user_by_guid("g-a").e164);
+      Assert.True(users.get_user_by_guid("g-a").groups[0].active);
       Assert.Equal(IUserType.Ep, users.get_user_by_guid("g-a").usertype);
 
       alice.active = false;

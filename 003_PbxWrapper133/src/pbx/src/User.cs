@@ -415,9 +415,9 @@ namespace pelvovo.pbx
         {
           update = true;
         }
-        else if (this.groups != null && u.groups.Length != this.groups.Length)
+        else if (this.groups != null && (u.groups.Length != this.groups.Length || GroupsDiffer(u.groups)))
         {
-          // check diff on array-length
+          // check diff on array-length or contents
           update = true;
         }
       }
@@ -446,6 +446,18 @@ namespace pelvovo.pbx
           i++;
         }
       }
+    }
+
+    private bool GroupsDiffer(pelvovo.pbx.com.pelvovo.www.Group[] from)
+    {
+      for (int i = 0; i < from.Length; i++)
+      {
+        if (this.p_groups[i] == null || this.p_groups[i].active != from[i].active || this.p_groups[i].name != from[i].group)
+        {
+          return true;
+        }
+      }
+      return false;
     }
 
     private void UpdatePresence(pelvovo.pbx.com.pelvovo.www.UserInfo u)
