@@ -518,6 +518,8 @@ namespace pelvovo.pbx
 			}
 			catch
 			{
+				this.echoRequesting = true;
+				this.EchoTimerStart();
 			}
 		}
 
