@@ -43,7 +43,8 @@ namespace pelvovo.pbx
 
             doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.InnerXml = xml;
+            if (xml != null)
+                doc.InnerXml = xml;
         }
 
         /// <summary>
