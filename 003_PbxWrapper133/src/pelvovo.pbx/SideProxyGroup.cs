@@ -54,11 +54,11 @@ namespace pelvovo.pbx
 				{
 					usersByGuid.Add(sUser.guid, sUser);
 
-					if (!this.usersByCN.Contains(sUser.name))
+					if ((null != sUser.name) && !this.usersByCN.Contains(sUser.name))
 					{
 						this.usersByCN.Add(sUser.name, sUser);
 					}
-					if (!this.usersByH323.Contains(sUser.h323))
+					if ((null != sUser.h323) && !this.usersByH323.Contains(sUser.h323))
 					{
 						this.usersByH323.Add(sUser.h323, sUser);
 					}
@@ -78,17 +78,21 @@ namespace pelvovo.pbx
 					{
 						// den User aus der Gruppe entfernen...
 						int n = this.usersByCN.IndexOfValue(sUser);
-						this.usersByCN.RemoveAt(n);
+						if (n >= 0)
+							this.usersByCN.RemoveAt(n);
 						// ... und wieder mit neuem Namen einsortieren
-						this.usersByCN.Add(sUser.name, sUser);
+						if ((null != sUser.name) && !this.usersByCN.Contains(sUser.name))
+							this.usersByCN.Add(sUser.name, sUser);
 					}
 					if (!String.IsNullOrEmpty(oldH323))
 					{
 						// den User aus der Gruppe entfernen...
 						int n = this.usersByH323.IndexOfValue(sUser);
-						this.usersByH323.RemoveAt(n);
+						if (n >= 0)
+							this.usersByH323.RemoveAt(n);
 						// ... und wieder mit neuem H323 einsortieren
-						this.usersByH323.Add(sUser.h323, sUser);
+						if ((null != sUser.h323) && !this.usersByH323.Contains(sUser.h323))
+							this.usersByH323.Add(sUser.h323, sUser);
 					}
 				}
 			}
