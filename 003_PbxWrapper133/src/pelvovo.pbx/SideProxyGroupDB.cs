@@ -47,7 +47,7 @@ namespace pelvovo.pbx
 			// entfernt und das alles über sUser
 
 			SideProxyGroup sGroup;
-			if (ui.groups != null)
+			if ((ui.groups != null) && (null != sUser))
 			{
 				foreach (com.pelvovo.www.Group group in ui.groups)
 				{
