@@ -409,11 +409,11 @@ namespace pelvovo.pbx
                                 doc.XmlResolver = null;
                                 doc.LoadXml(response);
                                 XmlNodeList nodeList = doc.SelectNodes("/show/user[@error]");
+                                abort = (null != nodeList && nodeList.Count > 0);
                                 if (null == nodeList || nodeList.Count <= 0)
                                 {
                                     nodeList = doc.SelectNodes("/show[@error]");
                                 }
-                                abort = !(null == nodeList);
 
                                 XmlNode node = (null != nodeList) ? nodeList[0] : null;
                                 XmlAttribute attr = (null != node) ? node.Attributes["error"] : null;
