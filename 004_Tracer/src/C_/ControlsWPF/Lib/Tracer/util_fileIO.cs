@@ -22,7 +22,7 @@ namespace pelvovo.util
       try
       {
         IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
-        IsolatedStorageFileStream isofs = new IsolatedStorageFileStream(file, FileMode.OpenOrCreate, FileAccess.Write, isoFile);
+        IsolatedStorageFileStream isofs = new IsolatedStorageFileStream(file, FileMode.Create, FileAccess.Write, isoFile);
 
         XmlTextWriter xmltw = new XmlTextWriter(isofs, System.Text.Encoding.UTF8);
         xmltw.Indentation = 4;
