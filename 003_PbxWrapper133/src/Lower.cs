@@ -14,7 +14,7 @@ using System.Collections;
 namespace pelvovo.pbx {
 
 	// delegates to allow communication to the upper layers
-#if OLDER_UPPER_DELEGATES // an older copy: the callers match the delegates in PbxWrapper1.3.3/pelvovoPbxService.cs
+#if OLDER_UPPER_DELEGATES // an older copy: the callers match the delegates in pelvovo.pbx/pelvovoPbxService.cs
 	internal delegate void UpperException(string info, Exception exc);
 	internal delegate void UpperUpdateLocationProxy(string url, string location, bool isNewProxy, string error, bool removed, bool noSoap, bool isRoot);
     
