@@ -237,7 +237,7 @@ namespace pelvovo.pbx
 			{
 				if ( locations != null 
 					&& !string.IsNullOrEmpty(proxy.location)
-					&& locations[proxy.location] == (object) proxy)
+					&& locations[proxy.location] == proxy)
 				{
 					locations.Remove(proxy.location);
 				}

@@ -44,7 +44,7 @@ namespace pelvovo.ldap
 
         internal bool IsAppropriate(string server, ulong port, string user, string pw)
         {
-            if ((0 == port) && (389 == (int)this.port))
+            if ((0 == port) && (389 == this.port))
                 port = 389L;
             if (String.Equals(this.server, server, StringComparison.CurrentCultureIgnoreCase)
                 && (this.port == (int)port)
@@ -428,7 +428,7 @@ namespace pelvovo.ldap
                 attrVal += "*";
             }
 
-            filter = String.Format("({0}={1})", attrType as object, attrVal);
+            filter = String.Format("({0}={1})", attrType, attrVal);
 
             return filter;
         }

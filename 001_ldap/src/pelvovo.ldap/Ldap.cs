@@ -346,7 +346,7 @@ namespace pelvovo.ldap
 		LdapProxy GetOrSetProxy(string server, ulong port, bool ldapTLS,
 			string user, string pw)
 		{
-			if (ldapTLS && (port == 0 || port == (ulong)389))
+			if (ldapTLS && (port == 0 || port == 389))
 				port = 636;
 
 			foreach (LdapProxy p in this.ldapProxies)

@@ -313,7 +313,7 @@ namespace switchboard
 
             foreach (var value in tabsByName.Values)
             {
-                BFCanvasControl bfc = (BFCanvasControl)value;
+                BFCanvasControl bfc = value;
                 if (String.Compare(bfc.tabEntry.TabName, nameSelf) != 0)
                 {
                     if (size-- <= 0)
@@ -332,7 +332,7 @@ namespace switchboard
             var ie = tabsByName.Values.GetEnumerator();
             while (ie.MoveNext())
             {
-                BFCanvasControl bfCanvas = (BFCanvasControl)ie.Current;
+                BFCanvasControl bfCanvas = ie.Current;
                 bfCanvas.SetSize(Width, Height);
             }
         }

@@ -46,7 +46,7 @@ namespace switchboard
 		{
 			// Shortcuts
 			if (viewModel.swApp != null &&
-				0 != (int)viewModel.swApp.ProcessShortcut(viewModel.swApp as Window,
+				0 != viewModel.swApp.ProcessShortcut(viewModel.swApp as Window,
 				Keyboard.Modifiers, e.Key, true))
 			{
 				e.Handled = true;

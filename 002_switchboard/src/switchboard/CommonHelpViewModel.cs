@@ -88,7 +88,7 @@ namespace switchboard
 
 		public object SelectedTocItem {
 			get {
-				return (object)GetValue(SelectedTocItemProperty);
+				return GetValue(SelectedTocItemProperty);
 			}
 			set {
 				SetValue(SelectedTocItemProperty, value);

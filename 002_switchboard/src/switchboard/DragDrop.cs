@@ -114,7 +114,7 @@ namespace switchboard
                 dragWindow.ShowAdorner(new DragDropAdorner(dragVisual));
                 dragWindow.SetPos(MouseScreenPosition());
                 dragVisual.GiveFeedback += DragVisual_GiveFeedback;
-                System.Windows.DragDrop.DoDragDrop((DependencyObject)dragVisual, new DataObject(typeof(DragDropData), new DragDropData(dragData)), DragDropEffects.Move);
+                System.Windows.DragDrop.DoDragDrop(dragVisual, new DataObject(typeof(DragDropData), new DragDropData(dragData)), DragDropEffects.Move);
             }
             finally
             {

@@ -1248,7 +1248,7 @@ namespace switchboard {
                         name = user.h323;
                     }
                     if (!string.IsNullOrEmpty(name) &&
-                        name.StartsWith(sctx.namePattern, true, (System.Globalization.CultureInfo)null)
+                        name.StartsWith(sctx.namePattern, true, null)
                         ) {
                         return false;
                     }

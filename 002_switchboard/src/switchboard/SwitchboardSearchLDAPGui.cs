@@ -617,7 +617,7 @@ namespace switchboard {
                   }
                }
                // normalize input 
-               if ((ILDAPSearchIndex)viewModel.SelectedLDAPSearchIndex == ILDAPSearchIndex.FullText) {
+               if (viewModel.SelectedLDAPSearchIndex == ILDAPSearchIndex.FullText) {
                   filter = ldapConfig.Fulltext_FilterFromUserInput(input, ref joinOperator);
                   viewModel.FilterPreviewVisiblity = Visibility.Collapsed;
                   viewModel.ClearFilterTermsPreview();
@@ -660,7 +660,7 @@ namespace switchboard {
             if (pelvovo.ldap.ILdapUtil.LooksLikeLDAPFilter(input)) {
                filter = input;
             }else{
-               if ((ILDAPSearchIndex)viewModel.SelectedLDAPSearchIndex == ILDAPSearchIndex.FullText) {
+               if (viewModel.SelectedLDAPSearchIndex == ILDAPSearchIndex.FullText) {
                   filter = pelvovo.ldap.ILdapUtil.MakeFilterTerm(attrType,input,true);
                   string[] searchAttributes = new string[]{attrType.ToString()};
                   normalizedInput = input;

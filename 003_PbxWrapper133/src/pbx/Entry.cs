@@ -244,7 +244,7 @@ namespace pelvovo.pbx
       if (updatePresence)
       {
         presence = new UserPresence(u.presence.activitySpecified,
-                                    u.presence.activitySpecified ? (IPresenceActivity) User.FromPresenceActivity(u.presence.activity) : IPresenceActivity.unknown,
+                                    u.presence.activitySpecified ? User.FromPresenceActivity(u.presence.activity) : IPresenceActivity.unknown,
                                     u.presence.status.ToString(),
                                     (u.presence.note != null) ? u.presence.note.ToString() : null);
       }
@@ -371,7 +371,7 @@ namespace pelvovo.pbx
       while (ie.MoveNext())
       {
         UserDBEntry u = (((System.Collections.DictionaryEntry)ie.Current).Value) as UserDBEntry;
-        users[i++] = u as UserDBEntry;
+        users[i++] = u;
       }
       return users;
     }
@@ -715,7 +715,7 @@ namespace pelvovo.pbx
       while (ie.MoveNext())
       {
         GroupDBEntry g = (((System.Collections.DictionaryEntry)ie.Current).Value) as GroupDBEntry;
-        groupsTmp[i++] = g as GroupDBEntry;
+        groupsTmp[i++] = g;
       }
       return groupsTmp;
     }
@@ -752,7 +752,7 @@ namespace pelvovo.pbx
       while (ie.MoveNext())
       {
         UserDBEntry u = (((System.Collections.DictionaryEntry)ie.Current).Value) as UserDBEntry;
-        users[i++] = u as UserDBEntry;
+        users[i++] = u;
       }
       return users;
     }

@@ -326,7 +326,7 @@ namespace pelvovo.pbx
 
       if (u.presence != null)
       {
-        this.presence = new UserPresence(u.presence.activitySpecified, u.presence.activitySpecified ? (IPresenceActivity)FromPresenceActivity(u.presence.activity) : IPresenceActivity.unknown, u.presence.status.ToString(), u.presence.note != null ? u.presence.note.ToString() : null);
+        this.presence = new UserPresence(u.presence.activitySpecified, u.presence.activitySpecified ? FromPresenceActivity(u.presence.activity) : IPresenceActivity.unknown, u.presence.status.ToString(), u.presence.note != null ? u.presence.note.ToString() : null);
       }
 
       this.usertype = IUserType.None;
@@ -484,7 +484,7 @@ namespace pelvovo.pbx
       {
         // update
 
-        this.presence = new UserPresence(u.presence.activitySpecified, u.presence.activitySpecified ? (IPresenceActivity)FromPresenceActivity(u.presence.activity) : IPresenceActivity.unknown, u.presence.status.ToString(), u.presence.note != null ? u.presence.note.ToString() : null);
+        this.presence = new UserPresence(u.presence.activitySpecified, u.presence.activitySpecified ? FromPresenceActivity(u.presence.activity) : IPresenceActivity.unknown, u.presence.status.ToString(), u.presence.note != null ? u.presence.note.ToString() : null);
       }
     }
 
