@@ -136,7 +136,7 @@ namespace switchboard
 				}
 
 				// call has to reach a state beyond Ringing
-				if (entry.CallState >= 3 || noStateLimit)
+				if (entry.CallState >= (int)ICallState.CALL_PROC || noStateLimit)
 				{
 					// call has to have lasted at least minSeconds or is an outbound call
 					if (call.outbound || entry.TimeDuration.TotalSeconds >= minSeconds || noTimeLimit)
@@ -188,9 +188,9 @@ namespace switchboard
 
 			// remove an existing entry
 			if (entry.Cause == 26)
-			if (entry.CallState >= 6)
+			if (entry.CallState >= (int)ICallState.DISC_IN)
 			{
-				if (masterJournalEntry.highestCallState <= 4)
+				if (masterJournalEntry.highestCallState <= (int)ICallState.ALERT)
 				{
 					this.RemoveCallEntry(entry);
 				}
@@ -834,7 +834,7 @@ namespace switchboard
                 {
                     permitted = true;
                 }
-                else if (typeof(ActiveCallOutEntry) == ddd.data.GetType() && cai != null && cai.CallState == 5)
+                else if (typeof(ActiveCallOutEntry) == ddd.data.GetType() && cai != null && cai.CallState == (int)ICallState.CONNECT)
                 {
                     permitted = true;
                 }
@@ -869,7 +869,7 @@ namespace switchboard
                 {
                     CallEntry cai = ddd.data as CallEntry;
 
-                    if (cai != null && cai.CallState == 5)
+                    if (cai != null && cai.CallState == (int)ICallState.CONNECT)
                     {
                         permitted = true;
                     }

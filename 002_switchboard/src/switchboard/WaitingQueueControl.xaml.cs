@@ -176,7 +176,7 @@ namespace switchboard
 
             entry.Set_HasJournalInfo(swApp.journalList);
 
-            if (entry.CallState == 5 && wqConfig != null &&
+            if (entry.CallState == (int)ICallState.CONNECT && wqConfig != null &&
                 wqConfig.showConnectedCalls == false)
                 viewModel.HideWQCall(entry);
         }
@@ -209,7 +209,7 @@ namespace switchboard
 
             if (Tracer.traceToBuf)
                 entry.Trace(viewModel.Calls.GetCallCount("wq:upd"));
-            if (entry.CallState == 5 && wqConfig != null &&
+            if (entry.CallState == (int)ICallState.CONNECT && wqConfig != null &&
                 wqConfig.showConnectedCalls == false)
                 viewModel.HideWQCall(entry);
         }
@@ -394,7 +394,7 @@ namespace switchboard
             CallEntry call = viewModel.SelectedItem as CallEntry;
 
             if (call != null)
-                if (call.CallState < 5)
+                if (call.CallState < (int)ICallState.CONNECT)
                     contextMenu.Populate_ContextMenu(sender as FrameworkElement, call);
         }
 
@@ -543,7 +543,7 @@ namespace switchboard
                 swApp.pbx != null &&
                 swApp.mainUser != null &&
                 CanPick()
-                && 0 < CallState && CallState <= 5)
+                && 0 < CallState && CallState <= (int)ICallState.CONNECT)
             {
                 if (swApp.wqPickupAsRedirect)
                 {
@@ -557,7 +557,7 @@ namespace switchboard
         }
         public override bool CanPick()
         {
-            return CallState < 5;
+            return CallState < (int)ICallState.CONNECT;
         }
     }
 }
