@@ -392,7 +392,6 @@ namespace pelvovo.ldap
             {
                 int opened = 0;
                 int closed = 0;
-                int equaltSigns = 0;
                 for (int i = 0; i < filter.Length; i++)
                 {
                     if ('(' == filter[i])
@@ -403,12 +402,8 @@ namespace pelvovo.ldap
                     {
                         closed++;
                     }
-                    else if ('=' == filter[i])
-                    {
-                        equaltSigns++;
-                    }
                 }
-                return (opened == closed) && (equaltSigns > 0);
+                return opened == closed;
             }
             return false;
         }
