@@ -84,8 +84,8 @@ namespace pelvovo.util
           strings[i++] = ec.GetText();
           ec.Clear();
         }
+        queue.Clear();
       }
-      queue.Clear();
       return strings;
     }
 

@@ -90,9 +90,8 @@ namespace pelvovo.util
           strings[i++] = "\r\n" + wc.GetText();
           wc.Clear();
         }
+        queue.Clear();
       }
-
-      queue.Clear();
       return strings;
     }
 
